@@ -1,0 +1,37 @@
+/*
+ * Chooses the visual that renders a shape by testing the view model's runtime type. It then sets
+ * the view model as that visual's DataContext so the visual's bindings read its data.
+ */
+using DrawingTool.Factory.Material;
+using DrawingTool.Factory.Products;
+
+namespace DrawingTool.Factory
+{
+    public class GraphicFactory : IGraphicFactory
+    {
+        public virtual GraphicBase GetGraphic(GraphicViewModelBase vm)
+        {
+            GraphicBase crpi = null;
+            // The tests run from top to bottom and the first match wins, so a view model that
+            // derives from a listed type must appear above that type.
+            if (vm is ImageViewModel)
+                crpi = new GraphicImage();
+            else if (vm is EllipseViewModel)
+                crpi = new GraphicEllipse();
+            else if (vm is RectangleViewModel)
+                crpi = new GraphicRectangle();
+            else if (vm is PolygonViewModel)
+                crpi = new GraphicPolygon();
+            else if (vm is RulerViewModel)
+                crpi = new GraphicRuler();
+            else if (vm is ScalerViewModel)
+                crpi = new GraphicScaler { IsHitTestVisible = false };
+            else if (vm is CrosshairViewModel)
+                crpi = new GraphicCrosshair();
+            else if (vm is NavigatorViewModel)
+                crpi = new GraphicNavigator();
+            crpi.DataContext = vm;
+            return crpi;
+        }
+    }
+}

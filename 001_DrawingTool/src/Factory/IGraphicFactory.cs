@@ -1,0 +1,10 @@
+using DrawingTool.Factory.Material;
+using DrawingTool.Factory.Products;
+
+namespace DrawingTool.Factory
+{
+    public interface IGraphicFactory
+    {
+        GraphicBase GetGraphic(GraphicViewModelBase vm);
+    }
+}

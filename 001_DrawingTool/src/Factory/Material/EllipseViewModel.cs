@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DrawingTool.Factory.Material
+{
+    public class EllipseViewModel: RectangleViewModelBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace DrawingTool.Factory.Material
+{
+    public class RectangleViewModel: RectangleViewModelBase
+    {
+
+    }
+}

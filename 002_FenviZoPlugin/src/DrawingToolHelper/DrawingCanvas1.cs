@@ -1,0 +1,8 @@
+using DrawingTool;
+
+namespace FenviZo.Plugin.DrawingToolHelper
+{
+    public class DrawingCanvas1 : DrawingCanvas
+    {
+    }
+}

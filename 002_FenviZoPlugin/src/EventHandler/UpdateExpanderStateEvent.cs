@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace FenviZo.Plugin.EventHandler
+{
+    public class UpdateExpanderStateEvent : PubSubEvent<bool>
+    {
+    }
+}
