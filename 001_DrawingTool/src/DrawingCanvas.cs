@@ -2,8 +2,6 @@
  * Extends ROICanvas with a fixed set of drawing tools and lets callers add or remove WPF visuals
  * directly in its visual collection.
  */
-using DrawingTool.HelperClass.Converters.VmConverters;
-using DrawingTool.Threading;
 using DrawingTool.Tools;
 using System.Windows;
 using System.Windows.Controls;

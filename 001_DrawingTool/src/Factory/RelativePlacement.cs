@@ -9,7 +9,8 @@ namespace DrawingTool.Factory
         TopLeft,
         TopRight,
         BottomLeft,
-        BottomRight
+        BottomRight,
+        BottomOutside
     }
 
 }

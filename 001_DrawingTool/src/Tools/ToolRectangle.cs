@@ -5,6 +5,7 @@
  */
 using DrawingTool.Factory.Material;
 using DrawingTool.Properties;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

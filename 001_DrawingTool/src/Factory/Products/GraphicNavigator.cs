@@ -81,6 +81,11 @@ public class GraphicNavigator : GraphicROIBase, IRelativeGraphic
                 _startPoint.Y -= _thumbnailSize.Height + 9;
                 _startPoint = new Point(Coordinate.SizeOnScreen.Width - _thumbnailSize.Width - 9, Coordinate.SizeOnScreen.Height - _thumbnailSize.Height - 9);
                 break;
+            case RelativePlacement.BottomOutside:
+                // Below the displayed image, outside it, aligned with its left edge.
+                var imageOnScreen = Coordinate.GetScreenRectFromPhysical(Coordinate.PhysicalRect);
+                _startPoint = new Point(imageOnScreen.Left, imageOnScreen.Bottom + 9);
+                break;
         }
     }
 
