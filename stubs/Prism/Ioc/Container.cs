@@ -15,6 +15,8 @@ namespace Prism.Ioc
     {
         IContainerRegistry RegisterInstance(Type type, object instance);
 
+        IContainerRegistry RegisterInstance(Type type, object instance, string name);
+
         IContainerRegistry RegisterSingleton(Type from, Type to);
 
         IContainerRegistry RegisterSingleton(Type from, Type to, string name);

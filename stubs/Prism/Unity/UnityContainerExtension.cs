@@ -38,6 +38,12 @@ namespace Prism.Unity
             return this;
         }
 
+        public IContainerRegistry RegisterInstance(Type type, object instance, string name)
+        {
+            Instance.RegisterInstance(type, name, instance);
+            return this;
+        }
+
         public IContainerRegistry RegisterSingleton(Type from, Type to)
         {
             Instance.RegisterSingleton(from, to);
