@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -41,7 +42,7 @@ namespace FenviZo.Plugin.EventHandler
 
         private void OnDisconnectExecute(DeviceStatus obj)
         {
-            if (obj.State == ConnectState.Disconnected)
+            if (obj.State == ConnectState.Disconnect)
             {
                 eventAggregator.GetEvent<SaveProfileEvent>().Unsubscribe(OnSaveProfile);
                 eventAggregator.GetEvent<LoadProfileEvent>().Unsubscribe(OnLoadProfile);

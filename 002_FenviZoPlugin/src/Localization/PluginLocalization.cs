@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Markup;
-using FenviZo.Shared.Extensions;
 using FenviZo.Shared.Localization;
 
 namespace FenviZo.Plugin.Localization

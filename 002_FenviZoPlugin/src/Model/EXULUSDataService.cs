@@ -143,6 +143,68 @@ namespace FenviZo.Plugin.Model
             _d2dDisplayerHandle = IntPtr.Zero;
         }
 
+        /// <summary>
+        /// Shows a BGRA32 frame on the SLM screen; nothing happens while there is no displayer.
+        /// </summary>
+        public void DisplayImage(byte[] data, int width, int height, int stride)
+        {
+            if (_d2dDisplayerHandle != IntPtr.Zero)
+            {
+                EXULUS_SECommandProvider.EXULUS_SE_DisplayImage(_d2dDisplayerHandle, data, width, height, stride);
+            }
+        }
+
+        /// <summary>
+        /// Keeps an existing displayer; otherwise needs an extended desktop and the SLM's monitor, and shows on it.
+        /// </summary>
+        protected int EnsureD2DDisplayer()
+        {
+            if (_d2dDisplayerHandle != IntPtr.Zero)
+            {
+                return SUCCESS;
+            }
+            if (!HasSecondPhysicalDisplay())
+            {
+                return ERROR_NOT_EXTENDED;
+            }
+
+            (int adapterId, int monitorId) = GetDefaultID(SerialNO);
+            if (adapterId < 0 || monitorId < 0)
+            {
+                return ERROR_NO_SLM_SCREEN;
+            }
+            return CreateD2DDisplayer(adapterId, monitorId);
+        }
+
+        public void GetD2DDisplayerSize(ref int width, ref int height)
+        {
+            EXULUS_SECommandProvider.EXULUS_SE_GetD2DDisplayerSize(_d2dDisplayerHandle, ref width, ref height);
+        }
+
+        /// <summary>
+        /// Replaces the displayer with one on the given monitor and tells the views, which re-read its size.
+        /// </summary>
+        public int CreateD2DDisplayer(int adapterId, int monitorId)
+        {
+            DestroyD2DDisplayer();
+            _d2dDisplayerHandle = EXULUS_SECommandProvider.EXULUS_SE_CreateD2DDisplayer(adapterId, monitorId);
+            if (_d2dDisplayerHandle == IntPtr.Zero)
+            {
+                return ERROR;
+            }
+
+            eventAggregator?.GetEvent<CreateD2DDisplayerEvent>().Publish();
+            return SUCCESS;
+        }
+
+        public (int adapterId, int monitorId) GetD2DDisplayerScreenID()
+        {
+            int adapterId = -1;
+            int monitorId = -1;
+            EXULUS_SECommandProvider.EXULUS_SE_GetD2DDisplayerScreenID(_d2dDisplayerHandle, ref adapterId, ref monitorId);
+            return (adapterId, monitorId);
+        }
+
         public (int, int) GetDefaultID(string deviceInfo)
         {
             int panelWidth = -1;

@@ -56,6 +56,20 @@ namespace FenviZo.Plugin.Model
             }
         }
 
+        /// <summary>
+        /// Lets the queued commands finish, then closes the device's handle.
+        /// </summary>
+        public override int TryCloseDevice()
+        {
+            int handle = this.deviceHandle;
+            int result = base.TryCloseDevice();
+            if (handle >= 0)
+            {
+                EXULUS_HDxCommandProvider.EXULUS_HDx_Close(handle);
+            }
+            return result;
+        }
+
         [ExportAction]
         public override void SetHorizontalFlip([Parameter(Name = "Flip")] bool flip)
         {

@@ -72,10 +72,10 @@ namespace FenviZo.Plugin.Model
                 P2DCommandProvider.InitImageExternal(dst_p2d_image, ref pInfoDst);
 
                 {
-                    var pSrc = new P2DCommandProvider.P2dPoint() { x = 0.0F, y = 0.0F };
+                    var pSrc = new P2DCommandProvider.P2dPoint() { x = 0, y = 0 };
                     var srcRegion = new P2DCommandProvider.P2dRegion() { w = this.XSize, h = this.YSize };
 
-                    var pDst = new P2DCommandProvider.P2dPoint() { x = 0.0F, y = 0.0F };
+                    var pDst = new P2DCommandProvider.P2dPoint() { x = 0, y = 0 };
                     var dstRegion = new P2DCommandProvider.P2dRegion() { w = width, h = height };
 
                     P2DCommandProvider.Resize(

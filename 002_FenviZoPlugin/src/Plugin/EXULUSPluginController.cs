@@ -72,7 +72,7 @@ namespace FenviZo.Plugin.Plugin
                 throw new Exception("disconnect failed");
             }
 
-            BroadcastDeviceStateMessage(ConnectState.Disonnect);
+            BroadcastDeviceStateMessage(ConnectState.Disconnect);
             ThorlabsProduct.SerialNo = "";
             isConnect = false;
         }

@@ -11,6 +11,7 @@ using System.Windows;
 using FenviZo.Plugin.Model;
 using FenviZo.Plugin.Service;
 using FenviZo.Shared.Common;
+using FenviZo.Shared.Interfaces;
 using Prism.Ioc;
 using FenviZo.Shared.DeviceDataService;
 using Thorlabs.PluginInterfaces;
@@ -30,13 +31,18 @@ namespace FenviZo.Plugin.Plugin
 
         protected override DependencyObject CreateShell()
         {
-            return plugin.GetPluginUI().GetMainView();
+            // The host asks for the main view after it connected a device: the views need the device's screen.
+            return null;
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
             IContainerExtension containerExtension = Container.Resolve<IContainerExtension>();
             entry.GetType().GetMethod("InjectContianerExtension", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(entry, new object[] { containerExtension });
+            containerRegistry.RegisterInstance(typeof(PluginEntry), entry, nameof(EXULUSPluginEntry));
+            containerRegistry.RegisterSingleton<ILK220ConnectService, LK220ConnectService>();
+            containerRegistry.RegisterSingleton(typeof(ImageService));
+            new PluginModule().OnInitialized(Container);
             plugin = entry.CreatePlugin();
         }
 

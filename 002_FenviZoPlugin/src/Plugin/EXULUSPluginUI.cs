@@ -20,7 +20,7 @@ namespace FenviZo.Plugin.Plugin
             this.container = container;
             ea.GetEvent<ConnectDeviceEvent>().Subscribe((i) =>
             {
-                if (i.State == ConnectState.Disonnect)
+                if (i.State == ConnectState.Disconnect)
                 {
                     mainContent = null;
                     topContent = null;

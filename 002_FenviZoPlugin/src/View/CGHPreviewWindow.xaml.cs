@@ -32,7 +32,7 @@ namespace FenviZo.Plugin.View
 
         private void OnDisconnectExecute(DeviceStatus obj)
         {
-            if (obj.State == ConnectState.Diasonnected)
+            if (obj.State == ConnectState.Disconnect)
             {
                 Close();
 

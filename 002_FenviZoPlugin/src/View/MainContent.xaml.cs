@@ -17,6 +17,11 @@ namespace FenviZo.Plugin.View
             _regionManager = regionManager;
         }
 
+        private void MainContent_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            (DataContext as ViewModel.MainContentViewModel)?.LoadCommand.Execute(null);
+        }
+
         /// <summary>
         /// 拆除资源的方法.
         /// </summary>

@@ -598,7 +598,7 @@ namespace FenviZo.Plugin.ViewModel
 
         private void OnDeviceDisconnected(DeviceStatus status)
         {
-            if (status.State == ConnectState.Disconnected)
+            if (status.State == ConnectState.Disconnect)
             {
                 Cleanup();
             }
@@ -739,7 +739,7 @@ namespace FenviZo.Plugin.ViewModel
         {
             int rotationValue = 0;
             var rotationStatus = imageService.GetRotationStatus();
-            if (rotationStatus == Model.ImageRotation.none)
+            if (rotationStatus == Model.ImageRotation.deg0)
             {
                 IsRotate = false;
             }

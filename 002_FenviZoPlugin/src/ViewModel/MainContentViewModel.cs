@@ -12,7 +12,6 @@ using FenviZo.Plugin.Plugin;
 using FenviZo.Plugin.Service;
 using FenviZo.Shared;
 using FenviZo.Shared.Common;
-using FenviZo.Shared.DataStructure;
 using FenviZo.Shared.Event;
 using FenviZo.Shared.Helper;
 using FenviZo.Shared.Interfaces;

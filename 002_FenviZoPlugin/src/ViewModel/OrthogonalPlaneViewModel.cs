@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Windows;
 using Prism.Events;
 using Prism.Ioc;
-using DrawingTool.Core;
 using FenviZo.Shared.Event;
 using System.Runtime;
 using Telerik.Windows.Controls;

@@ -15,7 +15,6 @@ using FenviZo.Plugin.Model;
 using FenviZo.Plugin.Service;
 using FenviZo.Shared;
 using FenviZo.Shared.Event;
-using FenviZo.Shared.Event.Args;
 using FenviZo.Shared.Helper;
 using Point = System.Drawing.Point;
 
