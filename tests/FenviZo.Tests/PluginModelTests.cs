@@ -6,6 +6,8 @@ using Xunit;
 
 namespace FenviZo.Tests
 {
+    // The sequence tests change the taken names too: kept apart from them.
+    [Collection("devices")]
     public class NameServiceTests
     {
         public NameServiceTests()

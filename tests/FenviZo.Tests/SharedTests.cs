@@ -82,6 +82,8 @@ namespace FenviZo.Tests
         }
     }
 
+    // Its reconnect event stops running sequences: kept apart from the sequence tests.
+    [Collection("devices")]
     public class DeviceReconnectServiceTests
     {
         [Fact]

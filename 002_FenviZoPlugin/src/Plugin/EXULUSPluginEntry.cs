@@ -49,6 +49,14 @@ namespace FenviZo.Plugin.Plugin
         protected override void ConfigureViewModelLocator()
         {
             base.ConfigureViewModelLocator();
+            SetViewModelLocatorRule();
+        }
+
+        /// <summary>
+        /// The view to view-model rule of the plug-in's views, which the shell uses too.
+        /// </summary>
+        public static void SetViewModelLocatorRule()
+        {
             Prism.Mvvm.ViewModelLocationProvider.SetDefaultViewTypeToViewModelTypeResolver((viewType) =>
             {
                 var newFullName = viewType.FullName;

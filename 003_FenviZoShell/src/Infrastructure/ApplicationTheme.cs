@@ -11,7 +11,6 @@ using System.Windows.Media;
 using Prism.Events;
 using Prism.Ioc;
 using Telerik.Windows.Controls.MaterialPalette;
-using Telerik.Windows.Theming;
 using FenviZo.Shared;
 using FenviZo.Shared.Event;
 using ColorConverter = System.Windows.Media.ColorConverter;

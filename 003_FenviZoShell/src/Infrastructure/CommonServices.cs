@@ -174,8 +174,9 @@ namespace FenviZo.Shell.Infrastructure
                 // user, not passed to the caller.
                 if (deviceDetail == null) throw new ArgumentException(serialNumber + " is not a available device serial number");
                 deviceDetail!.Plugin.GetControler().Connect(deviceDetail.SerialNumber);
-                // Set only after Connect returns, so a failed connect leaves the flag unchanged.
-                deviceDetail!.IsConnected = true;
+                // The controller reports a failed connect itself and returns, so the flag is taken
+                // from the controller.
+                deviceDetail!.IsConnected = deviceDetail.Plugin.GetControler().IsConnected();
             }
             catch (Exception excp)
             {

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace FenviZo.Shell.View
+{
+    public partial class OptionWindow : Window
+    {
+        public OptionWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

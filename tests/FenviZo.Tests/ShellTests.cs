@@ -1,0 +1,126 @@
+using System.Configuration;
+using FenviZo.Plugin.Service;
+using FenviZo.Shared;
+using FenviZo.Shared.Common;
+using FenviZo.Shared.Helper;
+using FenviZo.Shell.Infrastructure;
+using FenviZo.Shell.ViewModel;
+using Prism.Events;
+using Thorlabs.PluginInterfaces;
+using Xunit;
+
+namespace FenviZo.Tests
+{
+    /// <summary>
+    /// The shell's dialogs over its device services and settings. The settings are the program's
+    /// user settings file; Reload reads back what the settings provider stored.
+    /// </summary>
+    [Collection("devices")]
+    public class ShellTests
+    {
+        private static ApplicationSettingsBase Settings =>
+            (ApplicationSettingsBase)typeof(CommonServices).Assembly.GetType("FenviZo.Shell.Properties.Settings")!
+                .GetProperty("Default")!.GetValue(null)!;
+
+        /// <summary>A plug-in entry with one attached device, listed as the shell asks for it.</summary>
+        private class OneDeviceEntry : PluginEntry
+        {
+            public override DevicePlugin CreatePlugin() => throw new NotSupportedException();
+
+            public override int GetAvailableDevices(out string devices)
+            {
+                devices = "SE-01";
+                return 1;
+            }
+
+            private DeviceInfo[] GetAvailableDevices() => new[] { new DeviceInfo { SerialNumber = "SE-01" } };
+        }
+
+        private static CommonServices Services()
+        {
+            var services = new CommonServices(new EventAggregator());
+            services.GetPluginEntries().Add(new OneDeviceEntry());
+            return services;
+        }
+
+        [Fact]
+        public void FriendlyNamesAreKeptForTheNextRunOnlyWithMultiConnection()
+        {
+            string name = "Bench " + Guid.NewGuid();
+            ThorlabsProduct.IsAllowMultiConnection = true;
+            try
+            {
+                var dialog = new SelectDeviceWindowViewModel(Services());
+                dialog.DeviceDetailList[0].FriendlyName = name;
+                dialog.ConfirmCommand.Execute(null);
+
+                Settings.Reload();
+                Assert.Equal(name, Services().GetAllDevicesDetailList().Single().FriendlyName);
+            }
+            finally
+            {
+                ThorlabsProduct.IsAllowMultiConnection = false;
+            }
+            Assert.Null(Services().GetAllDevicesDetailList().Single().FriendlyName);
+        }
+
+        [Fact]
+        public void SupportShowsTheHeaderAndTheLogOfTheConnectedDevice()
+        {
+            ThorlabsProduct.ProductDescription = "EXULUS-SE1";
+            ThorlabsProduct.SerialNo = "SE-" + Guid.NewGuid().ToString("N");
+            string logFile = $"{ThorlabsProduct.ProductDescription}-{ThorlabsProduct.SerialNo}.txt";
+            try
+            {
+                string header = new SupportWindowViewModel().LogMessage;
+                Assert.StartsWith($"Product Name : {ThorlabsProduct.ProductName}{Environment.NewLine}Serial Number : {ThorlabsProduct.SerialNo}{Environment.NewLine}Software Version : {ThorlabsProduct.Version}{Environment.NewLine}---", header);
+                Assert.EndsWith("---" + Environment.NewLine, header);
+
+                LogHelper.Error(logFile, "connect lost");
+                string log = File.ReadAllText(Path.Combine(LogHelper.LogDirectory, logFile));
+                Assert.EndsWith("[ERROR] connect lost" + Environment.NewLine, log);
+                Assert.Equal(header + log, new SupportWindowViewModel().LogMessage);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(LogHelper.LogDirectory, logFile));
+                ThorlabsProduct.SerialNo = string.Empty;
+            }
+        }
+
+        [Fact]
+        public void OptionsOnAnSeDeviceReachTheDeviceTheLk220AndTheSettings()
+        {
+            var (ea, ds, _) = Devices.ConnectSE();
+            ThorlabsProduct.ProductDescription = "EXULUS-SE1";
+            var lk220 = new LK220ConnectService();
+            var options = new OptionWindowViewModel(ds, ea, lk220);
+
+            options.HorizontalFlipOn = true;
+            options.VerticalFlipOn = true;
+            options.HorizontalFlipOn = false;
+            Assert.False(ds.GetHorizontalFlip());
+            Assert.True(ds.GetVerticalFlip());
+
+            // The window stays within [-10, 70] and min <= max.
+            options.LK220TemperatureWindowMax = 100;
+            options.LK220TemperatureWindowMin = 80;
+            options.LK220TemperatureWindowMax = 20;
+            Assert.Equal((70.0, 70.0), (options.LK220TemperatureWindowMin, options.LK220TemperatureWindowMax));
+            Settings.Reload();
+            Assert.Equal(70.0, Settings["TemperatureWindowMin"]);
+            options.LK220TemperatureWindowMin = -20;
+            Assert.Equal(-10.0, lk220.GetTemperatureWindowMin());
+            Assert.Equal(70.0, lk220.GetTemperatureWindowMax());
+            Settings.Reload();
+            Assert.Equal((-10.0, 70.0), ((double)Settings["TemperatureWindowMin"], (double)Settings["TemperatureWindowMax"]));
+
+            // The displayer starts on the SLM's monitor; choosing the other listed screen moves it there.
+            Assert.Equal(new[] { "Primary", "SLM" }, options.DisplayItems.Select(d => d.Name));
+            Assert.Equal("SLM", options.SelectedDisplay.Name);
+            options.SelectedDisplay = options.DisplayItems[0];
+            Assert.Equal((0, 0), ds.GetD2DDisplayerScreenID());
+            Assert.Same(options.DisplayItems[0], options.SelectedDisplay);
+        }
+    }
+}
