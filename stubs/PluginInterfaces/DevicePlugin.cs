@@ -28,9 +28,6 @@ namespace Thorlabs.PluginInterfaces
 
     public abstract class PluginControler
     {
-        /// <summary>Raised with the serial number when the plug-in reports that its device dropped.</summary>
-        public event Action<string>? Dropped;
-
         public abstract void Connect(string id);
 
         public abstract void Disconnect();
@@ -39,10 +36,9 @@ namespace Thorlabs.PluginInterfaces
 
         public abstract void SetLocalization(string lanId);
 
-        /// <summary>Tells the host that the device with this serial number dropped.</summary>
+        /// <summary>Tells the host that the device with this serial number dropped; this stand-in has no host to tell.</summary>
         public void DeviceDropped(string serialNo)
         {
-            Dropped?.Invoke(serialNo);
         }
     }
 

@@ -10,7 +10,6 @@ namespace Prism.Events
     {
         PublisherThread,
         UIThread,
-        BackgroundThread,
     }
 
     public class EventAggregator : IEventAggregator

@@ -57,10 +57,6 @@ namespace Prism.Events
                 {
                     context.Post(_ => invoke(action), null);
                 }
-                else if (threadOption == ThreadOption.BackgroundThread)
-                {
-                    Task.Run(() => invoke(action));
-                }
                 else
                 {
                     invoke(action);

@@ -7,16 +7,10 @@ namespace Prism.Mvvm
     {
         // No rule until the program sets one: a view is then left without a view model.
         private static Func<Type, Type?> _viewTypeToViewModelType = _ => null;
-        private static Func<Type, object> _viewModelFactory = type => ContainerLocator.Container.Resolve(type);
 
         public static void SetDefaultViewTypeToViewModelTypeResolver(Func<Type, Type> viewTypeToViewModelTypeResolver)
         {
             _viewTypeToViewModelType = viewTypeToViewModelTypeResolver;
-        }
-
-        public static void SetDefaultViewModelFactory(Func<Type, object> viewModelFactory)
-        {
-            _viewModelFactory = viewModelFactory;
         }
 
         /// <summary>
@@ -28,7 +22,7 @@ namespace Prism.Mvvm
             Type? viewModelType = _viewTypeToViewModelType(view.GetType());
             if (viewModelType != null)
             {
-                setDataContextCallback(view, _viewModelFactory(viewModelType));
+                setDataContextCallback(view, ContainerLocator.Container.Resolve(viewModelType));
             }
         }
     }

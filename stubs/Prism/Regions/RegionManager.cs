@@ -17,8 +17,6 @@ namespace Prism.Regions
         /// <summary>The region of that name, or null when there is none.</summary>
         IRegion? this[string regionName] { get; }
 
-        bool ContainsRegionWithName(string regionName);
-
         bool Remove(string regionName);
     }
 
@@ -71,11 +69,6 @@ namespace Prism.Regions
         public static void SetRegionName(DependencyObject obj, string value)
         {
             obj.SetValue(RegionNameProperty, value);
-        }
-
-        public bool ContainsRegionWithName(string regionName)
-        {
-            return _regions.ContainsKey(regionName);
         }
 
         public bool Remove(string regionName)
