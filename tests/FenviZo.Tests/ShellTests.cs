@@ -1,4 +1,6 @@
 using System.Configuration;
+using FenviZo.Plugin.Model;
+using FenviZo.Plugin.Plugin;
 using FenviZo.Plugin.Service;
 using FenviZo.Shared;
 using FenviZo.Shared.Common;
@@ -22,24 +24,63 @@ namespace FenviZo.Tests
             (ApplicationSettingsBase)typeof(CommonServices).Assembly.GetType("FenviZo.Shell.Properties.Settings")!
                 .GetProperty("Default")!.GetValue(null)!;
 
-        /// <summary>A plug-in entry with one attached device, listed as the shell asks for it.</summary>
-        private class OneDeviceEntry : PluginEntry
+        /// <summary>
+        /// A plug-in entry listing these devices, as the shell asks for them. Their plug-ins share one
+        /// controller; each device's CreatePlugin calls are counted.
+        /// </summary>
+        private class ListedDevicesEntry : PluginEntry
         {
+            private readonly PluginControler? controler;
+            private readonly string[] serialNumbers;
+
+            public ListedDevicesEntry(PluginControler? controler, params string[] serialNumbers)
+            {
+                this.controler = controler;
+                this.serialNumbers = serialNumbers;
+            }
+
+            public Dictionary<string, int> Created { get; } = new Dictionary<string, int>();
+
             public override DevicePlugin CreatePlugin() => throw new NotSupportedException();
 
             public override int GetAvailableDevices(out string devices)
             {
-                devices = "SE-01";
-                return 1;
+                devices = string.Join(",", serialNumbers);
+                return serialNumbers.Length;
             }
 
-            private DeviceInfo[] GetAvailableDevices() => new[] { new DeviceInfo { SerialNumber = "SE-01" } };
+            private DeviceInfo[] GetAvailableDevices() => serialNumbers.Select(sn => new DeviceInfo
+            {
+                SerialNumber = sn,
+                CreatePlugin = () =>
+                {
+                    Created[sn] = Created.GetValueOrDefault(sn) + 1;
+                    return new SharedControllerPlugin(controler!);
+                },
+            }).ToArray();
         }
 
-        private static CommonServices Services()
+        private class SharedControllerPlugin : DevicePlugin
+        {
+            private readonly PluginControler controler;
+
+            public SharedControllerPlugin(PluginControler controler) => this.controler = controler;
+
+            public override PluginControler GetControler() => controler;
+
+            public override DeviceSDK GetDeviceSDK() => throw new NotSupportedException();
+
+            public override IPluginUI GetPluginUI() => throw new NotSupportedException();
+
+            public override void Dispose()
+            {
+            }
+        }
+
+        private static CommonServices Services(PluginEntry? entry = null)
         {
             var services = new CommonServices(new EventAggregator());
-            services.GetPluginEntries().Add(new OneDeviceEntry());
+            services.GetPluginEntries().Add(entry ?? new ListedDevicesEntry(null, "SE-01"));
             return services;
         }
 
@@ -62,6 +103,21 @@ namespace FenviZo.Tests
                 ThorlabsProduct.IsAllowMultiConnection = false;
             }
             Assert.Null(Services().GetAllDevicesDetailList().Single().FriendlyName);
+        }
+
+        [Fact]
+        public void EachUseOfADeviceAsksItsFactoryAgain()
+        {
+            var ea = new EventAggregator();
+            var entry = new ListedDevicesEntry(new EXULUSPluginController(new EXULUS_SEDataService(ea), ea), "SE-01", "HD-01");
+            var services = Services(entry);
+            services.GetAllDevicesDetailList();
+
+            // ConnectDevice names MessageBox, which needs WPF; disconnecting reaches the plug-in the same way.
+            services.DisconnectDevice("SE-01");
+            services.DisconnectDevice("HD-01");
+            services.DisconnectDevice("SE-01");
+            Assert.Equal(2, entry.Created["SE-01"]);
         }
 
         [Fact]

@@ -7,7 +7,6 @@ namespace FenviZo.Shared.Common
     public class DeviceDetail : BindableBase
     {
         private readonly DeviceInfo _info;
-        private DevicePlugin? _plugin;
         private string? _friendlyName;
         private bool _isConnected;
 
@@ -34,9 +33,9 @@ namespace FenviZo.Shared.Common
             set => SetProperty(ref _isConnected, value);
         }
 
-        /// <summary>Created on first use, since creating it switches the plug-in to this device.</summary>
+        /// <summary>Asked of the device's factory on each use, since that switches the plug-in to this device.</summary>
         public DevicePlugin Plugin =>
-            _plugin ??= _info.CreatePlugin?.Invoke() ?? throw new InvalidOperationException(SerialNumber + " has no plug-in");
+            _info.CreatePlugin?.Invoke() ?? throw new InvalidOperationException(SerialNumber + " has no plug-in");
 
         public DeviceDetail Clone()
         {
