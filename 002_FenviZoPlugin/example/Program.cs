@@ -15,18 +15,30 @@ namespace FenviZo.Plugin.Example
         public static void Main()
         {
             var app = new Application();
+            // A host creates the plug-in on its running UI thread.
+            app.Startup += (sender, e) => Start(app);
+            app.Run();
+        }
+
+        private static void Start(Application app)
+        {
             var entry = new EXULUSPluginEntry();
             if (entry.GetAvailableDevices(out string devices) == 0)
             {
                 MessageBox.Show("No device found.");
+                app.Shutdown();
                 return;
             }
 
+            // The first window is the MainWindow that owns the message box of a failed connect.
+            var window = new Window { Title = "Plug-in example", Width = 1280, Height = 800 };
             DevicePlugin plugin = entry.CreatePlugin();
             PluginControler controller = plugin.GetControler();
             controller.Connect(devices.Split(',')[0]);
             if (!controller.IsConnected())
             {
+                window.Close();
+                app.Shutdown();
                 return; // Connect has told why
             }
 
@@ -35,9 +47,9 @@ namespace FenviZo.Plugin.Example
             var panel = new DockPanel();
             panel.Children.Add(top);
             panel.Children.Add(plugin.GetPluginUI().GetMainView());
-            var window = new Window { Title = "Plug-in example", Content = panel, Width = 1280, Height = 800 };
+            window.Content = panel;
             window.Closed += (sender, e) => controller.Disconnect();
-            app.Run(window);
+            window.Show();
         }
     }
 }

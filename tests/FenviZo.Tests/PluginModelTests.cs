@@ -63,6 +63,7 @@ namespace FenviZo.Tests
         }
     }
 
+    [Collection("devices")]
     public class EXULUSSDKTests
     {
         [Fact]

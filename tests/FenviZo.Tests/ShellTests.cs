@@ -153,6 +153,7 @@ namespace FenviZo.Tests
             var options = new OptionWindowViewModel(ds, ea, lk220);
 
             options.HorizontalFlipOn = true;
+            Assert.True(ds.GetHorizontalFlip());
             options.VerticalFlipOn = true;
             options.HorizontalFlipOn = false;
             Assert.False(ds.GetHorizontalFlip());

@@ -174,9 +174,10 @@ namespace FenviZo.Shell.Infrastructure
                 // user, not passed to the caller.
                 if (deviceDetail == null) throw new ArgumentException(serialNumber + " is not a available device serial number");
                 deviceDetail!.Plugin.GetControler().Connect(deviceDetail.SerialNumber);
-                // The controller reports a failed connect itself and returns, so the flag is taken
-                // from the controller.
-                deviceDetail!.IsConnected = deviceDetail.Plugin.GetControler().IsConnected();
+                // The controller reports a failed connect itself and returns, and it holds one device
+                // at a time, so the flag is taken from the controller and the serial it connected.
+                deviceDetail!.IsConnected = deviceDetail.Plugin.GetControler().IsConnected()
+                    && ThorlabsProduct.SerialNo == deviceDetail.SerialNumber;
             }
             catch (Exception excp)
             {

@@ -8,5 +8,10 @@ namespace FenviZo.Shell.View
         {
             InitializeComponent();
         }
+
+        private void OnOK(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

@@ -2,8 +2,8 @@
  * Drives the main window's ribbon. Connect opens the device picker (one device, or all devices when
  * multi-connection is allowed), Disconnect closes the connected device, Settings and Support open
  * their dialogs. The plug-in reports each connect and disconnect through ConnectDeviceEvent: on a
- * connect the plug-in's main and top views are shown, on a disconnect they are removed and the main
- * view is destroyed.
+ * connect the plug-in's main and top views are shown, on a disconnect they are removed; either way
+ * the main view shown before is destroyed.
  */
 using System;
 using System.Windows;
@@ -57,7 +57,8 @@ namespace FenviZo.Shell.ViewModel
             _commonServices = (CommonServices)commonServices;
             _eventAggregator = ea;
             _container = container;
-            ConnectCommand = new DelegateCommand(Connect, () => !IsConnected);
+            // With multi-connection the device picker also adds, unticks and renames devices, so it stays open to use.
+            ConnectCommand = new DelegateCommand(Connect, () => ThorlabsProduct.IsAllowMultiConnection || !IsConnected);
             DisconnectCommand = new DelegateCommand(Disconnect, () => IsConnected);
             SettingCommand = new DelegateCommand(OpenSettings, () => IsConnected);
             SupportCommand = new DelegateCommand(() => ShowDialog(new SupportWindow(), new SupportWindowViewModel()));
@@ -110,17 +111,17 @@ namespace FenviZo.Shell.ViewModel
 
         private void OnConnectDevice(DeviceStatus status)
         {
+            // The plug-in drops its cached views on a disconnect, so the next connect builds new
+            // ones; the old main view must give up its region names first.
+            (MainView as IDestructible)?.Destroy();
             if (status.State == ConnectState.Connected)
             {
                 IPluginUI pluginUI = _commonServices.GetDeviceDetail(status.DeviceDetailNo)!.Plugin.GetPluginUI();
                 MainView = pluginUI.GetMainView();
                 TopView = pluginUI.GetTopView();
             }
-            else if (MainView != null)
+            else
             {
-                // The plug-in drops its cached views on this event, so the next connect builds new
-                // ones; the old main view must give up its region names first.
-                (MainView as IDestructible)?.Destroy();
                 MainView = null;
                 TopView = null;
             }
