@@ -1,7 +1,7 @@
 /*
  * Shows an image file on a DrawingCanvas. The combo box sets the canvas's tool (its available
  * tools plus the dragger); the shapes the tools report through AddROI and RemoveROI are added to
- * and removed from the canvas's items. Save writes the image with its shapes at the image's pixel
+ * and removed from the canvas's items, each added one numbered in turn. Save writes the image with its shapes at the image's pixel
  * size.
  */
 using DrawingTool;
@@ -21,6 +21,7 @@ namespace DrawingToolExample
         private readonly Coordinate _coordinate = new();
         private readonly ImageViewModel _image = new();
         private readonly ObservableCollection<GraphicViewModelBase> _items = new();
+        private int _roiCount;
 
         public MainWindow()
         {
@@ -52,7 +53,12 @@ namespace DrawingToolExample
             var tool = type == typeof(ToolPolygonArbitrary) ? new ToolPolygonArbitrary(true) : (ToolBase)Activator.CreateInstance(type);
             if (tool is ToolROIBase roiTool)
             {
-                roiTool.AddROI += (s, args) => _items.Add(args.Graphic);
+                roiTool.AddROI += (s, args) =>
+                {
+                    // Numbered as added; the number is the shape's label.
+                    if (args.Graphic is ROIViewModelBase roi) roi.Id = ++_roiCount;
+                    _items.Add(args.Graphic);
+                };
                 roiTool.RemoveROI += (s, args) => _items.Remove(args.Graphic);
             }
             canvas.CurrentTool = tool;

@@ -13,6 +13,7 @@ namespace FenviZo.Tests
             List<int> created = manager.Get("a");
             Assert.Empty(created);
             Assert.Same(created, manager.Get("a"));
+            created.Add(1);
 
             Assert.Throws<ArgumentException>(() => manager.Add("a", new List<int> { 1 }));
 
@@ -21,6 +22,8 @@ namespace FenviZo.Tests
 
             manager.Remove("missing");
             Assert.Single(manager.Data);
+            manager.Remove("a");
+            Assert.Empty(manager.Data);
         }
     }
 }

@@ -82,9 +82,9 @@ public class GraphicNavigator : GraphicROIBase, IRelativeGraphic
                 _startPoint = new Point(Coordinate.SizeOnScreen.Width - _thumbnailSize.Width - 9, Coordinate.SizeOnScreen.Height - _thumbnailSize.Height - 9);
                 break;
             case RelativePlacement.BottomOutside:
-                // Below the displayed image, outside it, aligned with its left edge.
+                // Below the displayed image, aligned with its left edge, but kept on the canvas.
                 var imageOnScreen = Coordinate.GetScreenRectFromPhysical(Coordinate.PhysicalRect);
-                _startPoint = new Point(imageOnScreen.Left, imageOnScreen.Bottom + 9);
+                _startPoint = new Point(Math.Max(imageOnScreen.Left, 9), Math.Min(imageOnScreen.Bottom + 9, Coordinate.SizeOnScreen.Height - _thumbnailSize.Height - 9));
                 break;
         }
     }
