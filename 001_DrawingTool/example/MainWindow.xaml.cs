@@ -1,8 +1,8 @@
 /*
  * Shows an image file on a DrawingCanvas. The combo box sets the canvas's tool (its available
  * tools plus the dragger); the shapes the tools report through AddROI and RemoveROI are added to
- * and removed from the canvas's items, each added one numbered in turn. Save writes the image with its shapes at the image's pixel
- * size.
+ * and removed from the canvas's items, each added one numbered in turn. Save writes the image with
+ * its shapes at the image's pixel size.
  */
 using DrawingTool;
 using DrawingTool.Factory.Material;

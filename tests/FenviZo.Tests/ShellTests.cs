@@ -43,11 +43,7 @@ namespace FenviZo.Tests
 
             public override DevicePlugin CreatePlugin() => throw new NotSupportedException();
 
-            public override int GetAvailableDevices(out string devices)
-            {
-                devices = string.Join(",", serialNumbers);
-                return serialNumbers.Length;
-            }
+            public override int GetAvailableDevices(out string devices) => throw new NotSupportedException();
 
             private DeviceInfo[] GetAvailableDevices() => serialNumbers.Select(sn => new DeviceInfo
             {
