@@ -1,10 +1,10 @@
 /*
  * Keeps a parent visual's children in the order set by a BaseVisualComparer by inserting each new
  * visual at a position found through a linear scan, not by sorting afterwards. A
- * ReaderWriterLockSlim guards the inner VisualCollection. Reads take a read lock unless the
- * calling thread already holds the write lock, and mutations take the write lock and release it in
- * finally only if it was acquired. Add works in two steps: it finds the index under a read lock,
- * then inserts under a write lock. Sort rebuilds the order by clearing and re-adding every visual.
+ * recursive ReaderWriterLockSlim guards the inner VisualCollection. Reads take a read lock unless
+ * the calling thread already holds the write lock, and mutations take the write lock and release
+ * it in finally only if it was acquired. Add finds the index and inserts under one write lock. Sort
+ * rebuilds the order by clearing and re-adding every visual under one write lock.
  */
 using System;
 using System.Collections;
@@ -67,7 +67,7 @@ public class SortedVisualCollection : IEnumerable
     {
         visualCollection = new VisualCollection(visual);
         this.comparer = comparer;
-        readerWriterLockSlim = new ReaderWriterLockSlim();
+        readerWriterLockSlim = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
     }
 
     #region Remove&Clear
@@ -159,14 +159,22 @@ public class SortedVisualCollection : IEnumerable
         try
         {
             // The insertion point is found first, so the new visual lands after every item that
-            // compares less than it and before the first one that doesn't. Existing items keep
-            // their relative order.
+            // it does not compare less than and before the first one that it does. Existing items
+            // keep their relative order.
+            readerWriterLockSlim.EnterWriteLock();
             int index = FindVisualIndex(visual);
             InnerAdd(index, visual);
         }
         catch (Exception)
         {
             throw;
+        }
+        finally
+        {
+            if (readerWriterLockSlim.IsWriteLockHeld)
+            {
+                readerWriterLockSlim.ExitWriteLock();
+            }
         }
     }
 
@@ -256,16 +264,15 @@ public class SortedVisualCollection : IEnumerable
             {
                 readerWriterLockSlim.EnterReadLock();
             }
-            // An empty collection, or a visual that compares less than or equal to the first item,
-            // gives 0.
+            // An empty collection, or a visual that compares less than the first item, gives 0.
             int result = 0;//默认添加到第一个位置
             for (int i = 0; i < visualCollection.Count; i++)
             {
                 Visual Svisual = visualCollection[i];
-                // The scan stops at the first item the new visual does not exceed, so a new item
-                // goes ahead of existing equal ones. With keys [1,3,5], a new 3 sets result to 1
-                // at i=0 and breaks at i=1, so it is placed ahead of the existing 3.
-                if (comparer.Compare(visual, Svisual) <= 0)
+                // The scan stops at the first item the new visual is less than, so a new item goes
+                // after existing equal ones. With keys [1,3,5], a new 3 sets result to 2 at i=1
+                // and breaks at i=2, so it is placed after the existing 3.
+                if (comparer.Compare(visual, Svisual) < 0)
                 {
                     break;
                 }
@@ -308,8 +315,9 @@ public class SortedVisualCollection : IEnumerable
         {
             // The visuals are copied into an array before Clear because Clear empties the only
             // list holding them. Each Add then re-inserts into the growing collection, an
-            // insertion sort costing O(n²) comparisons. Since equal items go ahead of each other,
-            // two equal visuals A then B come back as B then A.
+            // insertion sort costing O(n²) comparisons. Since a new item goes after equal ones,
+            // two equal visuals A then B come back as A then B.
+            readerWriterLockSlim.EnterWriteLock();
             Visual[] visuals = new Visual[Count];
             for (int i = 0; i < visualCollection.Count; i++)
             {
@@ -324,6 +332,13 @@ public class SortedVisualCollection : IEnumerable
         catch (Exception)
         {
             throw;
+        }
+        finally
+        {
+            if (readerWriterLockSlim.IsWriteLockHeld)
+            {
+                readerWriterLockSlim.ExitWriteLock();
+            }
         }
     }
 

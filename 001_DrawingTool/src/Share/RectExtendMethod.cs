@@ -11,11 +11,11 @@ namespace DrawingTool.Share
     {
         public static bool Isintersect(this Rect r1, Rect r2, double minsize=8)
         {
-            // The overlap on each axis is measured from the later-starting edge to the other
-            // rectangle's far edge. For example, r1 (0,0,10,10) and r2 (5,5,10,10) give w = 10 - 5
-            // = 5, which is below the default of 8, so the result is false.
-            double w = r1.Left > r2.Left ? r2.Right - r1.Left : r1.Right - r2.Left;
-            double h = r1.Top > r2.Top ? r2.Bottom - r1.Top : r1.Bottom - r2.Top;
+            // The overlap on each axis is measured from the later-starting edge to the nearer far
+            // edge. For example, r1 (0,0,10,10) and r2 (5,5,10,10) give w = 10 - 5 = 5, which is
+            // below the default of 8, so the result is false.
+            double w = Math.Min(r1.Right, r2.Right) - Math.Max(r1.Left, r2.Left);
+            double h = Math.Min(r1.Bottom, r2.Bottom) - Math.Max(r1.Top, r2.Top);
             if (w < minsize)
                 return false;
             if (h < minsize)

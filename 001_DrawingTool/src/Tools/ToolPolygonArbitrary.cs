@@ -130,8 +130,10 @@ public class ToolPolygonArbitrary : ToolROIBase
             Graphic = (GraphicViewModelBase) this._graphicPolygon
           });
           ((UIElement) canvas).CaptureMouse();
-          // Starts the pause timer for the first sampled move.
+          // Starts the pause timer and the distance for the first sampled move.
           _formerTime = DateTime.Now;
+          _lastX = screenPoint.X;
+          _lastY = screenPoint.Y;
         }
         else
           this._graphicPolygon.AddPoint(canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint));

@@ -40,9 +40,9 @@ namespace DrawingTool.Tools
             // Unlike the rectangle tool, this handler throws on a sender that is not a CanvasBase
             // instead of passing the key through.
             if (container == null) throw new ArgumentException("Sender must be typeof CanvasBase");
-            // Cancelling reports the removal and a remove finish for the current _graphic,
+            // Cancelling a line being drawn reports the removal and a remove finish for it,
             // releases the capture and resets the state.
-            if (e.Key == Key.Escape || e.Key == Key.Delete)
+            if ((e.Key == Key.Escape || e.Key == Key.Delete) && _graphic != null)
             {
                 RemoveROIHandler?.Invoke(sender, new ROIEventArgs() { Graphic = _graphic });
                 OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs { Graphic = _graphic, Action = GraphicActions.remove });

@@ -131,13 +131,17 @@ public class GraphicPolygon : GraphicROIBase
 
     protected override void DrawROI(DrawingContext drawingContext)
     {
-        var geometry = GetActualGeometry(Points);
+        if (Points == null)
+        {
+            return;
+        }
+        geometry = (StreamGeometry)GetActualGeometry(Points);
         drawingContext.DrawGeometry(DrawFill, DrawPen, geometry);
     }
 
     private Geometry GetActualGeometry(IList<Point> ps)
     {
-        geometry = new StreamGeometry();
+        var geometry = new StreamGeometry();
         geometry.FillRule = FillRule;
         var points = ps.Select(p => Coordinate.GetScreenPointFromPhysical(p)).ToList();
         if (points.Count <= 0)

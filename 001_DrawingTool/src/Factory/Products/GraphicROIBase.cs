@@ -142,10 +142,8 @@ public abstract class GraphicROIBase : GraphicBase
     private static void DescriptionChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var s = (GraphicROIBase) d;
-        if (s.isDefaultRender)
-        {
-            s.isDefaultRender = false;
-        }
+        s.isDefaultRender = s.Description == null;
+        s.Draw();
     }
 
     public bool IsSelected
@@ -192,7 +190,7 @@ public abstract class GraphicROIBase : GraphicBase
             FlowDirection.LeftToRight,
             new Typeface("Segoe UI"),
             12,
-            DrawPen.Brush
+            DrawPen?.Brush
         );
 
         var physicsTopLeft = Coordinate.GetScreenPointFromPhysical(Coordinate.PhysicalRect.TopLeft);

@@ -161,7 +161,7 @@ public class GraphicRuler : GraphicROIBase, IRelativeGraphic
         }
 
         var tmpGeomerty = new LineGeometry(physicsP1, physicsP2);
-        if (tmpGeomerty.FillContains(realPoint))
+        if (tmpGeomerty.StrokeContains(new Pen(Brushes.Transparent, handlerThumbSize), realPoint))
         {
             return -1;
         }
