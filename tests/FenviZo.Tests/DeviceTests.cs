@@ -266,7 +266,7 @@ namespace FenviZo.Tests
     {
         /// <summary>A sequence of 4 x 2 frames (item i shows grey level i + 1); each item's end is
         /// recorded with the level on the SLM and how long the item was selected.</summary>
-        private static (EXULUSSequence seq, ConcurrentQueue<(int index, byte level, long ms)> shown) Sequence(params int[] durations)
+        private static (EXULUSSequence seq, ConcurrentQueue<(int index, byte level, long ms)> shown, EventAggregator ea) Sequence(params int[] durations)
         {
             var (ea, ds, images) = Devices.ConnectSE();
             var seq = new EXULUSSequence(ea, ds, images);
@@ -288,13 +288,13 @@ namespace FenviZo.Tests
                 };
                 seq.Items.Add(item);
             }
-            return (seq, shown);
+            return (seq, shown, ea);
         }
 
         [Fact]
         public async Task StartShowsEachFrameForItsDurationInOrderUntilStopped()
         {
-            var (seq, shown) = Sequence(30, 30, 30);
+            var (seq, shown, _) = Sequence(30, 30, 30);
 
             Task run = seq.Start();
             Assert.True(SpinWait.SpinUntil(() => shown.Count >= 4, 5000));
@@ -314,7 +314,9 @@ namespace FenviZo.Tests
         [Fact]
         public async Task CycleModeRunsCycleNumberCyclesCountingDown()
         {
-            var (seq, shown) = Sequence(10, 10);
+            var (seq, shown, ea) = Sequence(10, 10);
+            var states = new ConcurrentQueue<bool>();
+            ea.GetEvent<UpdateSequenceStateEvent>().Subscribe(states.Enqueue, true);
             var countDown = new List<uint>();
             seq.PropertyChanged += (s, e) =>
             {
@@ -331,12 +333,33 @@ namespace FenviZo.Tests
             Assert.Equal(new[] { 0, 1, 0, 1, 0, 1 }, shown.Select(s => s.index));
             Assert.Equal(new uint[] { 3, 2, 1, 0 }, countDown);
             Assert.False(seq.IsRunning);
+            Assert.Equal(new[] { true, false }, states);
+        }
+
+        [Fact]
+        public async Task ARunStartedBeforeTheStoppedRunEndsCanBeStopped()
+        {
+            var (seq, _, ea) = Sequence(1000);
+            Task first = seq.Start();
+            Assert.True(SpinWait.SpinUntil(() => seq.IsRunning && seq.Items[0].IsSelected, 5000));
+            // The stopped run ends only after the second run has started.
+            using var started = new ManualResetEventSlim();
+            ea.GetEvent<UpdateStatusEvent>().Subscribe(_ => started.Wait(5000), true);
+
+            seq.Stop();
+            Task second = seq.Start();
+            started.Set();
+            await first.WaitAsync(TimeSpan.FromSeconds(5));
+            seq.Stop();
+
+            await second.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.False(seq.IsRunning);
         }
 
         [Fact]
         public async Task PauseHoldsTheFrameUntilContinue()
         {
-            var (seq, shown) = Sequence(20, 10);
+            var (seq, shown, _) = Sequence(20, 10);
             seq.SeqMode = 1;
             using var paused = new ManualResetEventSlim();
             seq.Items[0].PropertyChanged += (s, e) =>
@@ -365,7 +388,7 @@ namespace FenviZo.Tests
         [Fact]
         public void RemoveDeletesTheFocusedItemsRenumbersAndSelectsTheNeighbour()
         {
-            var (seq, _) = Sequence(10, 10, 10, 10);
+            var (seq, _, _) = Sequence(10, 10, 10, 10);
             var kept = new[] { seq.Items[0], seq.Items[2] };
             seq.Items[1].IsFocused = true;
             seq.Items[3].IsFocused = true;
@@ -380,7 +403,7 @@ namespace FenviZo.Tests
         [Fact]
         public void ApplyToAllCopiesTheSelectedDuration()
         {
-            var (seq, _) = Sequence(10, 70, 20);
+            var (seq, _, _) = Sequence(10, 70, 20);
             seq.SelectedItem = seq.Items[1];
 
             seq.ApplyToAll();
@@ -413,6 +436,16 @@ namespace FenviZo.Tests
             slide.OverlappingDragFinishCommand.Execute(null);
             Assert.Equal(new[] { items[2], items[0], items[1] }, slide.OverlappingItems);
             Assert.Equal(new[] { 0, 1, 2 }, slide.OverlappingItems.Select(i => i.Index));
+
+            // A drag that ends on no item leaves both lists as they were.
+            slide.TargetOverlappingDropItem = null;
+            slide.OverlappingDragFinishCommand.Execute(null);
+            Assert.Equal(new[] { items[2], items[0], items[1] }, slide.OverlappingItems);
+            var step = new SequenceItem { Name = "S0", Duration = 10, Data = Devices.Frame(1) };
+            slide.Sequence.Items.Add(step);
+            slide.CurrentSequenceDragItem = step;
+            slide.SequenceDragFinishCommand.Execute(null);
+            Assert.Equal(new[] { step }, slide.Sequence.Items);
         }
     }
 }

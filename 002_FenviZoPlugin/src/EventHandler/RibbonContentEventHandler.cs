@@ -114,7 +114,7 @@ namespace FenviZo.Plugin.EventHandler
                     encoder.Frames.Add(BitmapFrame.Create(BitmapSource.Create(sequenceItem.Data.XSize, sequenceItem.Data.YSize, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null, sequenceItem.Data.MultiChannelsData, sequenceItem.Data.XSize * 4)));
                 }
 
-                using (var stream = File.OpenWrite(sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('.')) + "_Sequence.tif"))
+                using (var stream = File.Create(sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('.')) + "_Sequence.tif"))
                 {
                     encoder.Save(stream);
                 }
@@ -128,7 +128,7 @@ namespace FenviZo.Plugin.EventHandler
                     encoder.Frames.Add(BitmapFrame.Create(BitmapSource.Create(overlappingItem.Data.XSize, overlappingItem.Data.YSize, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null, overlappingItem.Data.MultiChannelsData, overlappingItem.Data.XSize * 4)));
                 }
 
-                using (var stream = File.OpenWrite(sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('.')) + "_Overlapping.tif"))
+                using (var stream = File.Create(sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('.')) + "_Overlapping.tif"))
                 {
                     encoder.Save(stream);
                 }
@@ -270,7 +270,7 @@ namespace FenviZo.Plugin.EventHandler
                         }
                         else
                         {
-                            return 1;
+                            throw new FileNotFoundException(overlappingImagePath);
                         }
                     }
 
@@ -331,8 +331,10 @@ namespace FenviZo.Plugin.EventHandler
                 return false;
             }
             AuthorizationRuleCollection acl = fsec.GetAccessRules(true, true, typeof(SecurityIdentifier));
-            //enumerate all rule for Write bit to be set
-            var rules = acl.Cast<FileSystemAccessRule>().Where(rule => (int)FileSystemRights.Write == ((int)FileSystemRights.Write & (int)rule.FileSystemRights));
+            using var user = WindowsIdentity.GetCurrent();
+            //enumerate the current user's and its groups' rules for Write bit to be set
+            var rules = acl.Cast<FileSystemAccessRule>().Where(rule => (rule.IdentityReference.Equals(user.User) || user.Groups.Contains(rule.IdentityReference))
+                && (int)FileSystemRights.Write == ((int)FileSystemRights.Write & (int)rule.FileSystemRights));
             foreach (FileSystemAccessRule rule in rules)
             {
                 if (rule.AccessControlType == AccessControlType.Allow)

@@ -57,7 +57,7 @@ namespace FenviZo.Plugin.Model
         {
             eventAggregator?.GetEvent<DestroyD2DDisplayerEvent>().Unsubscribe(OnDestroyD2DDisplayerEvent);
 
-            if (_cghHandle > 0)
+            if (_cghHandle >= 0)
             {
                 CGHCoreClose();
             }
@@ -247,7 +247,7 @@ namespace FenviZo.Plugin.Model
 
         public int CGHCoreClose()
         {
-            if (_cghHandle > 0 && EXULUS_SECommandProvider.EXULUS_SE_CGHCoreClose(_cghHandle) > 0)
+            if (_cghHandle >= 0 && EXULUS_SECommandProvider.EXULUS_SE_CGHCoreClose(_cghHandle) > 0)
             {
                 _cghHandle = -1;
                 return 0;

@@ -443,7 +443,10 @@ namespace FenviZo.Plugin.Model
                         CountDownCycle--;
                     }
                 }
-                IsRunning = false;
+                if (!ct.IsCancellationRequested)
+                {
+                    Stop();
+                }
                 eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalziationKey.SequenceStopped));
             }
             catch (Exception ex)
@@ -467,7 +470,8 @@ namespace FenviZo.Plugin.Model
 
             eventAggregator?.GetEvent<UpdateSequenceStateEvent>().Publish(true);
 
-            var ct = tokenSource.Token;
+            var source = tokenSource;
+            var ct = source.Token;
             Task task = new Task(() => SequenceTask(ct));
             task.Start();
 
@@ -480,7 +484,7 @@ namespace FenviZo.Plugin.Model
                 Stop();
             }
 
-            tokenSource.Dispose();
+            source.Dispose();
         }
 
         public void Stop()

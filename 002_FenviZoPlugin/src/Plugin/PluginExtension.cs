@@ -40,8 +40,8 @@ namespace FenviZo.Plugin.Plugin
                 return;
             }
 
-            RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                .OpenSubKey("Software\\Thorlabs\\" + ThorlabsProduct.ProductName);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            using RegistryKey key = baseKey.OpenSubKey("Software\\Thorlabs\\" + ThorlabsProduct.ProductName);
             if (key != null)
             {
                 string appPath = Convert.ToString(key.GetValue("AppPath"));

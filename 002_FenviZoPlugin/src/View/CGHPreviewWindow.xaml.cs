@@ -23,6 +23,7 @@ namespace FenviZo.Plugin.View
 
             eventAggregator = ContainerLocator.Container.Resolve<IEventAggregator>();
             eventAggregator.GetEvent<ConnectDeviceEvent>().Subscribe(OnDisconnectExecute, ThreadOption.UIThread, true);
+            Closed += (s, e) => eventAggregator.GetEvent<ConnectDeviceEvent>().Unsubscribe(OnDisconnectExecute);
         }
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)

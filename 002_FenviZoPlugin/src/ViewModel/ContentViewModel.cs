@@ -647,7 +647,7 @@ namespace FenviZo.Plugin.ViewModel
             if (description.Contains("CAL"))
             {
                 var startIndex = description.IndexOf("CAL");
-                var calString = description.Substring(startIndex + 4);
+                var calString = description.Substring(Math.Min(startIndex + 4, description.Length));
                 if (calString.Length == 12)
                 {
                     designFullWavelength = double.Parse(calString.Substring(0, 4));
@@ -776,7 +776,7 @@ namespace FenviZo.Plugin.ViewModel
                 sfd.Filter = "PNG | *.png";
                 if (sfd.ShowDialog() is true)
                 {
-                    using var fs = File.OpenWrite(sfd.FileName);
+                    using var fs = File.Create(sfd.FileName);
                     encoder.Save(fs);
                 }
 

@@ -401,16 +401,18 @@ namespace FenviZo.Plugin.ViewModel
 
         private void OnCreateD2DDisplayer()
         {
+            var sequenceItems = this.sequence.Items.ToList();
+            var overlappingItems = OverlappingItems.ToList();
             Task.Run(() =>
             {
                 Thread.Sleep(500);
 
-                foreach (var item in this.sequence.Items)
+                foreach (var item in sequenceItems)
                 {
                     item.Data.Resize(this.imageService.ScreenWidth, this.imageService.ScreenHeight);
                 }
 
-                foreach (var item in OverlappingItems)
+                foreach (var item in overlappingItems)
                 {
                     item.Data.Resize(this.imageService.ScreenWidth, this.imageService.ScreenHeight);
                 }
@@ -471,6 +473,10 @@ namespace FenviZo.Plugin.ViewModel
             try
             {
                 int targetIndex = OverlappingItems.IndexOf((ItemModel)this.targetOverlappingDropItem);
+                if (targetIndex < 0)
+                {
+                    return;
+                }
 
                 OverlappingItems.Remove((ItemModel)currentOverlappingDragItem);
                 OverlappingItems.Insert(targetIndex, (ItemModel)currentOverlappingDragItem);
@@ -488,6 +494,10 @@ namespace FenviZo.Plugin.ViewModel
             try
             {
                 int targetIndex = Sequence.Items.IndexOf((SequenceItem)this.targetSequenceDropItem);
+                if (targetIndex < 0)
+                {
+                    return;
+                }
 
                 Sequence.Items.Remove((SequenceItem)currentSequenceDragItem);
                 Sequence.Items.Insert(targetIndex, (SequenceItem)currentSequenceDragItem);
