@@ -57,13 +57,13 @@ namespace FenviZo.Shell.Infrastructure
             eventAggregator.GetEvent<ConnectDeviceEvent>().Subscribe(ConnectDeviceExcute);
         }
 
-        private void ConnectDeviceExcute(DeviceStatus obj)
+        private void ConnectDeviceExcute(DeviceStatus status)
         {
             // Other states are ignored, and a serial that is not in the cache leaves everything
             // unchanged.
-            if (obj.State == ConnectState.Disconnect)
+            if (status.State == ConnectState.Disconnect)
             {
-                DeviceDetail device = GetDeviceDetail(obj.DeviceDetailNo);
+                DeviceDetail device = GetDeviceDetail(status.DeviceDetailNo);
                 if (device != null) device.IsConnected = false;
             }
         }
@@ -155,9 +155,9 @@ namespace FenviZo.Shell.Infrastructure
                 deviceDetails.Remove(deviceDetail);
             }
 
-            foreach (var newSerialModal in newDevices)
+            foreach (var newDevice in newDevices)
             {
-                deviceDetails.Add(newSerialModal);
+                deviceDetails.Add(newDevice);
             }
 
             // Returns the cached list itself, so callers see later refreshes and connection-flag
@@ -200,8 +200,7 @@ namespace FenviZo.Shell.Infrastructure
         public DeviceDetail? GetDeviceDetail(string serialNumber)
         {
             // Returns null for serials not present after the last refresh.
-            var deviceDetail = deviceDetails.FirstOrDefault(di => di.SerialNumber == serialNumber);
-            return deviceDetail;
+            return deviceDetails.FirstOrDefault(di => di.SerialNumber == serialNumber);
         }
     }
 }
