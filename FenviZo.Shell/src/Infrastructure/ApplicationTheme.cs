@@ -33,9 +33,9 @@ namespace FenviZo.Shell.Infrastructure
         /// Only LightStyle gets its own branch; every other value takes the default branch, so the
         /// dark palette is the fallback.
         /// </summary>
-        public static void SetColorStyle(ColorStyle index)
+        public static void SetColorStyle(ColorStyle style)
         {
-            switch (index)
+            switch (style)
             {
                 case ColorStyle.LightStyle:
                     // The accent, validation, MarkerInverted, PrimaryNormal, focus, hover, pressed
@@ -99,11 +99,11 @@ namespace FenviZo.Shell.Infrastructure
             // The stored name and the published payload are the same string, "Light" or "Dark", so
             // readers of the shared state and event subscribers agree. The state is written before
             // publishing, so handlers that read it see the new value.
-            ThorlabsProduct.ColorStyle = index == ColorStyle.LightStyle ? "Light" : "Dark";
+            ThorlabsProduct.ColorStyle = style == ColorStyle.LightStyle ? "Light" : "Dark";
             // The aggregator is resolved from Prism's global container on each call, so the
             // container must already exist when this runs. The palette is set before the event, so
             // subscribers see the new colors.
-            ContainerLocator.Container.Resolve<IEventAggregator>().GetEvent<ThemeChangedEvent>().Publish(index == ColorStyle.LightStyle ? "Light" : "Dark");
+            ContainerLocator.Container.Resolve<IEventAggregator>().GetEvent<ThemeChangedEvent>().Publish(style == ColorStyle.LightStyle ? "Light" : "Dark");
         }
     }
 }
