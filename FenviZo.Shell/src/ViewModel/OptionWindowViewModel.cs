@@ -325,10 +325,10 @@ namespace FenviZo.Shell.ViewModel
                 string[] items = ds.GetDisplayMonitors().Split(',');
                 for (int i = 0; i < items.Length - 1; i++)
                 {
-                    string[] tmp = items[i].Split('&');
-                    if (tmp.Length >= 3 && int.TryParse(tmp[0], out int adapterId) && int.TryParse(tmp[1], out int monitorId))
+                    string[] fields = items[i].Split('&');
+                    if (fields.Length >= 3 && int.TryParse(fields[0], out int adapterId) && int.TryParse(fields[1], out int monitorId))
                     {
-                        DisplayItems.Add(new DisplayItem { AdapterId = adapterId, MonitorId = monitorId, Name = tmp[2] });
+                        DisplayItems.Add(new DisplayItem { AdapterId = adapterId, MonitorId = monitorId, Name = fields[2] });
                     }
                 }
                 var (adapterid, monitorid) = ds.GetD2DDisplayerScreenID();
