@@ -480,13 +480,13 @@ namespace FenviZo.Shell.ViewModel
 
                 int width = 1920;
                 int height = 1200;
-                double wavelength = 1.0;
-                double period = 0.5;
-                double depth = 0.1;
-                double duty = 0.0;
+                double pixelPitch = 1.0;
+                double lambda = 0.5;
+                double deviationAngle = 0.1;
+                double rotationAngle = 0.0;
 
                 byte[] buffer = new byte[width * height];
-                dataService.GenerateDiffraction(width, height, wavelength, period, depth, duty, buffer);
+                dataService.GenerateDiffraction(width, height, pixelPitch, lambda, deviationAngle, rotationAngle, buffer);
 
                 WriteableBitmap bmp = new WriteableBitmap(width, height, 96, 96, System.Windows.Media.PixelFormats.Gray8, null);
                 bmp.WritePixels(new System.Windows.Int32Rect(0, 0, width, height), buffer, width, 0);
