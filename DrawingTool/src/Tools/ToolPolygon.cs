@@ -34,25 +34,19 @@ public class ToolPolygon : ToolROIBase
 
     public FillRule FillRule => fillRule;
 
-    static ToolPolygon() => cursor = new Cursor((Stream)new MemoryStream((byte[])Resources.CurPolygon));
+    static ToolPolygon() => cursor = new Cursor(new MemoryStream(Resources.CurPolygon));
 
     /// <summary>
     /// Leaves fillRule at its default enum value, EvenOdd.
     /// </summary>
     public ToolPolygon()
     {
-      ToolPolygon toolPolygon = this;
-      ToolTip toolTip = new ToolTip();
-      ((ContentControl) toolTip).Content = (object) "Polygon";
-      toolPolygon._descriptionToolTip = toolTip;
+      _descriptionToolTip = new ToolTip { Content = "Polygon" };
     }
 
     public ToolPolygon(FillRule fillRule)
     {
-      ToolPolygon toolPolygon = this;
-      ToolTip toolTip = new ToolTip();
-      ((ContentControl) toolTip).Content = (object) "Polygon";
-      toolPolygon._descriptionToolTip = toolTip;
+      _descriptionToolTip = new ToolTip { Content = "Polygon" };
       this.fillRule = fillRule;
     }
 
@@ -62,18 +56,17 @@ public class ToolPolygon : ToolROIBase
     {
       if (!(sender is CanvasBase))
         throw new ArgumentException("sender must be CanvasBase type");
-      Key key = e.Key;
       // Cancelling removes the unfinished graphic and reports a remove action, then clears the
       // state and mouse capture so the next left click starts a new shape.
-      if ((key == Key.Escape || key == Key.Delete) && this._graphicPolygon != null)
+      if ((e.Key == Key.Escape || e.Key == Key.Delete) && this._graphicPolygon != null)
       {
         this.RemoveROIHandler?.Invoke(sender, new ROIEventArgs()
         {
-          Graphic = (GraphicViewModelBase) this._graphicPolygon
+          Graphic = this._graphicPolygon
         });
-        this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs((GraphicViewModelBase) this._graphicPolygon, GraphicActions.remove));
-        this._graphicPolygon = (PolygonViewModel) null;
-        ((UIElement) (CanvasBase) sender).ReleaseMouseCapture();
+        this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs(this._graphicPolygon, GraphicActions.remove));
+        this._graphicPolygon = null;
+        ((CanvasBase) sender).ReleaseMouseCapture();
       }
       base.KeyDown(sender, e);
     }
@@ -84,7 +77,7 @@ public class ToolPolygon : ToolROIBase
         throw new ArgumentException("sender must be CanvasBase type");
       if (e.ChangedButton == MouseButton.Left)
       {
-        Point screenPoint = e.GetPosition((IInputElement) canvas);
+        Point screenPoint = e.GetPosition(canvas);
         Point physicalPoint = canvas.Coordinate.GetPhysicalPointFromScreen(screenPoint);
         if (this._graphicPolygon == null)
         {
@@ -100,9 +93,9 @@ public class ToolPolygon : ToolROIBase
           this._graphicPolygon.AddPoint(point1);
           this.AddROIHandler?.Invoke(sender, new ROIEventArgs()
           {
-            Graphic = (GraphicViewModelBase) this._graphicPolygon
+            Graphic = this._graphicPolygon
           });
-          ((UIElement) canvas).CaptureMouse();
+          canvas.CaptureMouse();
         }
         else
           this._graphicPolygon.AddPoint(canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint));
@@ -116,7 +109,7 @@ public class ToolPolygon : ToolROIBase
         throw new ArgumentException("sender must be CanvasBase type");
       if (this._graphicPolygon != null)
       {
-        Point point1 = canvas.Coordinate.GetPhysicalPointFromScreen(e.GetPosition((IInputElement) canvas));
+        Point point1 = canvas.Coordinate.GetPhysicalPointFromScreen(e.GetPosition(canvas));
         point1 = canvas.Coordinate.CoercePointInPhysicalRect(point1);
         // Overwrites the trailing point rather than adding one, so the preview edge follows the
         // pointer in clamped physical coordinates.
@@ -137,18 +130,18 @@ public class ToolPolygon : ToolROIBase
         int index = this._graphicPolygon.Points.Count - 1;
         if (index >= 1)
           this._graphicPolygon.Points.RemoveAt(index);
-        if (this.Islegal((GraphicViewModelBase) this._graphicPolygon, canvasBase))
-          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs((GraphicViewModelBase) this._graphicPolygon, GraphicActions.add));
+        if (this.Islegal(this._graphicPolygon, canvasBase))
+          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs(this._graphicPolygon, GraphicActions.add));
         else
         {
           this.RemoveROIHandler?.Invoke(sender, new ROIEventArgs()
           {
-            Graphic = (GraphicViewModelBase) this._graphicPolygon
+            Graphic = this._graphicPolygon
           });
-          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs((GraphicViewModelBase) this._graphicPolygon, GraphicActions.illegal));
+          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs(this._graphicPolygon, GraphicActions.illegal));
         }
-        this._graphicPolygon = (PolygonViewModel) null;
-        ((UIElement) canvasBase).ReleaseMouseCapture();
+        this._graphicPolygon = null;
+        canvasBase.ReleaseMouseCapture();
       }
       base.MouseUp(sender, e);
     }

@@ -42,7 +42,7 @@ public class ToolPolygonArbitrary : ToolROIBase
 
     public bool IsClosed => this._isClosed;
 
-    static ToolPolygonArbitrary() => cursor = new Cursor((Stream)new MemoryStream((byte[])Resources.CurPolygon));
+    static ToolPolygonArbitrary() => cursor = new Cursor(new MemoryStream(Resources.CurPolygon));
 
     public ToolPolygonArbitrary(bool isClosed) => this._isClosed = isClosed;
 
@@ -58,15 +58,14 @@ public class ToolPolygonArbitrary : ToolROIBase
     {
       if (!(sender is CanvasBase canvasBase))
         throw new ArgumentException("sender must be CanvasBase type");
-      Key key = e.Key;
       // Only the remove handler is raised here; no finish callback follows the cancel.
-      if ((key == Key.Escape || key == Key.Delete) && this._graphicPolygon != null)
+      if ((e.Key == Key.Escape || e.Key == Key.Delete) && this._graphicPolygon != null)
       {
         this.RemoveROIHandler?.Invoke(sender, new ROIEventArgs()
         {
-          Graphic = (GraphicViewModelBase) this._graphicPolygon
+          Graphic = this._graphicPolygon
         });
-        this._graphicPolygon = (PolygonViewModel) null;
+        this._graphicPolygon = null;
         canvasBase.ReleaseMouseCapture();
       }
       base.KeyDown(sender, e);
@@ -84,7 +83,7 @@ public class ToolPolygonArbitrary : ToolROIBase
       if (this._graphicPolygon != null && (canvas = sender as CanvasBase) != null)
       {
         var now = DateTime.Now;
-        Point key = e.GetPosition((IInputElement) canvas);
+        Point key = e.GetPosition(canvas);
 
         // Distance is measured in screen coordinates, while the stored point is converted to
         // physical coordinates and clamped into the physical rectangle.
@@ -117,7 +116,7 @@ public class ToolPolygonArbitrary : ToolROIBase
         throw new ArgumentException("sender must be CanvasBase type");
       if (e.ChangedButton == MouseButton.Left)
       {
-        Point screenPoint = e.GetPosition((IInputElement) canvas);
+        Point screenPoint = e.GetPosition(canvas);
         Point physicalPoint = canvas.Coordinate.GetPhysicalPointFromScreen(screenPoint);
         if (this._graphicPolygon == null)
         {
@@ -127,9 +126,9 @@ public class ToolPolygonArbitrary : ToolROIBase
           this._graphicPolygon.AddPoint(canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint));
           this.AddROIHandler?.Invoke(sender, new ROIEventArgs()
           {
-            Graphic = (GraphicViewModelBase) this._graphicPolygon
+            Graphic = this._graphicPolygon
           });
-          ((UIElement) canvas).CaptureMouse();
+          canvas.CaptureMouse();
           // Starts the pause timer and the distance for the first sampled move.
           _formerTime = DateTime.Now;
           _lastX = screenPoint.X;
@@ -149,18 +148,18 @@ public class ToolPolygonArbitrary : ToolROIBase
       {
         // Capture is released first, whether the shape is accepted or not.
         canvasBase.ReleaseMouseCapture();
-        if (this.Islegal((GraphicViewModelBase) this._graphicPolygon, canvasBase))
-          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs((GraphicViewModelBase) this._graphicPolygon, GraphicActions.add));
+        if (this.Islegal(this._graphicPolygon, canvasBase))
+          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs(this._graphicPolygon, GraphicActions.add));
         else
         {
           this.RemoveROIHandler?.Invoke(sender, new ROIEventArgs()
           {
-            Graphic = (GraphicViewModelBase) this._graphicPolygon
+            Graphic = this._graphicPolygon
           });
-          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs((GraphicViewModelBase) this._graphicPolygon, GraphicActions.illegal));
+          this.OperationFinishedCallbackHandler?.Invoke(sender, new ROIActionFinishEventArgs(this._graphicPolygon, GraphicActions.illegal));
         }
 
-        this._graphicPolygon = (PolygonViewModel) null;
+        this._graphicPolygon = null;
       }
       base.MouseUp(sender, e);
     }
