@@ -86,11 +86,11 @@ public class ToolPolygon : ToolROIBase
           if (!canvas.Coordinate.PhysicalRect.Contains(physicalPoint))
             return;
           this._graphicPolygon = new PolygonViewModel(true, this.fillRule);
-          Point point1 = canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint);
+          Point firstCorner = canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint);
           // The point is added twice: the first copy is the fixed corner and the second is the
           // trailing point that MouseMove keeps overwriting.
-          this._graphicPolygon.AddPoint(point1);
-          this._graphicPolygon.AddPoint(point1);
+          this._graphicPolygon.AddPoint(firstCorner);
+          this._graphicPolygon.AddPoint(firstCorner);
           this.AddROIHandler?.Invoke(sender, new ROIEventArgs()
           {
             Graphic = this._graphicPolygon
@@ -109,11 +109,11 @@ public class ToolPolygon : ToolROIBase
         throw new ArgumentException("sender must be CanvasBase type");
       if (this._graphicPolygon != null)
       {
-        Point point1 = canvas.Coordinate.GetPhysicalPointFromScreen(e.GetPosition(canvas));
-        point1 = canvas.Coordinate.CoercePointInPhysicalRect(point1);
+        Point physicalPoint = canvas.Coordinate.GetPhysicalPointFromScreen(e.GetPosition(canvas));
+        physicalPoint = canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint);
         // Overwrites the trailing point rather than adding one, so the preview edge follows the
         // pointer in clamped physical coordinates.
-        this._graphicPolygon.Points[this._graphicPolygon.Points.Count - 1] = point1;
+        this._graphicPolygon.Points[this._graphicPolygon.Points.Count - 1] = physicalPoint;
       }
       base.MouseMove(sender, e);
     }

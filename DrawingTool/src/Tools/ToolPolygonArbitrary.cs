@@ -74,7 +74,7 @@ public class ToolPolygonArbitrary : ToolROIBase
     public override void MouseMove(object sender, MouseEventArgs e)
     {
       // Both limits are distances in screen units, not times.
-      const int MIN_MOVING_DISTANCE_MS = 10;
+      const int MIN_MOVING_DISTANCE = 10;
       const int MIN_STILL_MOVING_DISTANCE_300MS = 4;
       
       CanvasBase? canvas;
@@ -83,25 +83,25 @@ public class ToolPolygonArbitrary : ToolROIBase
       if (this._graphicPolygon != null && (canvas = sender as CanvasBase) != null)
       {
         var now = DateTime.Now;
-        Point key = e.GetPosition(canvas);
+        Point screenPoint = e.GetPosition(canvas);
 
         // Distance is measured in screen coordinates, while the stored point is converted to
         // physical coordinates and clamped into the physical rectangle.
-        var distance = Math.Sqrt(Math.Pow(key.X - _lastX, 2) + Math.Pow(key.Y - _lastY, 2));
+        var distance = Math.Sqrt(Math.Pow(screenPoint.X - _lastX, 2) + Math.Pow(screenPoint.Y - _lastY, 2));
 
-        Point point1 = canvas.Coordinate.GetPhysicalPointFromScreen(key);
-        point1 = canvas.Coordinate.CoercePointInPhysicalRect(point1);
+        Point physicalPoint = canvas.Coordinate.GetPhysicalPointFromScreen(screenPoint);
+        physicalPoint = canvas.Coordinate.CoercePointInPhysicalRect(physicalPoint);
 
         // A point is kept after a move of at least 10 units, or at least 4 units once more than
         // 300 ms have passed since the last kept point. Example: a 6 unit move 100 ms later is
         // skipped; after 350 ms it is kept.
         if((now - _formerTime).TotalMilliseconds > 300 && distance >= MIN_STILL_MOVING_DISTANCE_300MS
-                || distance >= MIN_MOVING_DISTANCE_MS)
+                || distance >= MIN_MOVING_DISTANCE)
         {
-          _graphicPolygon.Points.Add(point1);
+          _graphicPolygon.Points.Add(physicalPoint);
 
-          _lastX = key.X;
-          _lastY = key.Y;
+          _lastX = screenPoint.X;
+          _lastY = screenPoint.Y;
           _formerTime = now;
         }
       }
