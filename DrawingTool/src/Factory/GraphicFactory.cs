@@ -11,27 +11,27 @@ namespace DrawingTool.Factory
     {
         public virtual GraphicBase GetGraphic(GraphicViewModelBase vm)
         {
-            GraphicBase crpi = null;
+            GraphicBase graphic = null;
             // The tests run from top to bottom and the first match wins, so a view model that
             // derives from a listed type must appear above that type.
             if (vm is ImageViewModel)
-                crpi = new GraphicImage();
+                graphic = new GraphicImage();
             else if (vm is EllipseViewModel)
-                crpi = new GraphicEllipse();
+                graphic = new GraphicEllipse();
             else if (vm is RectangleViewModel)
-                crpi = new GraphicRectangle();
+                graphic = new GraphicRectangle();
             else if (vm is PolygonViewModel)
-                crpi = new GraphicPolygon();
+                graphic = new GraphicPolygon();
             else if (vm is RulerViewModel)
-                crpi = new GraphicRuler();
+                graphic = new GraphicRuler();
             else if (vm is ScalerViewModel)
-                crpi = new GraphicScaler { IsHitTestVisible = false };
+                graphic = new GraphicScaler { IsHitTestVisible = false };
             else if (vm is CrosshairViewModel)
-                crpi = new GraphicCrosshair();
+                graphic = new GraphicCrosshair();
             else if (vm is NavigatorViewModel)
-                crpi = new GraphicNavigator();
-            crpi.DataContext = vm;
-            return crpi;
+                graphic = new GraphicNavigator();
+            graphic.DataContext = vm;
+            return graphic;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace DrawingTool.Factory.Products
             v1p2 = Coordinate.GetScreenPointFromPhysical(v1p2);
 
             // The center takes its X from the vertical line and its Y from the horizontal line.
-            var muptipoint = new Point(v1p1.X, h1p1.Y);
+            var center = new Point(v1p1.X, h1p1.Y);
             
             // The square's half-size is one twentieth of the smaller screen dimension. For
             // example, a 400 × 200 screen area gives diffx 20 and diff 10, so the square is 20 ×
@@ -37,25 +37,25 @@ namespace DrawingTool.Factory.Products
             double diffx= (h1p2.X - h1p1.X) / 20.0;
             diff=Math.Min(diff,diffx);
 
-            var pc1 = new Point(muptipoint.X - diff, muptipoint.Y - diff);
-            var pc2 = new Point(muptipoint.X + diff, muptipoint.Y - diff);
-            var pc3 = new Point(muptipoint.X - diff, muptipoint.Y + diff);
-            var pc4 = new Point(muptipoint.X + diff, muptipoint.Y + diff);
+            var pc1 = new Point(center.X - diff, center.Y - diff);
+            var pc2 = new Point(center.X + diff, center.Y - diff);
+            var pc3 = new Point(center.X - diff, center.Y + diff);
+            var pc4 = new Point(center.X + diff, center.Y + diff);
 
             StreamGeometry geometry = new StreamGeometry();
-            using (StreamGeometryContext a = geometry.Open())
+            using (StreamGeometryContext ctx = geometry.Open())
             {
-                a.BeginFigure(h1p1, true, false);
-                a.LineTo(h1p2, true, false);
-                a.BeginFigure(v1p1, true, false);
-                a.LineTo(v1p2, true, false);
+                ctx.BeginFigure(h1p1, true, false);
+                ctx.LineTo(h1p2, true, false);
+                ctx.BeginFigure(v1p1, true, false);
+                ctx.LineTo(v1p2, true, false);
                 // Only the square's figure is closed, so its fourth side is drawn while the two
                 // lines stay open. The order pc1, pc2, pc4, pc3 walks around the corners instead
                 // of crossing the square.
-                a.BeginFigure(pc1, true, true);
-                a.LineTo(pc2, true, false);
-                a.LineTo(pc4, true, false);
-                a.LineTo(pc3, true, false);
+                ctx.BeginFigure(pc1, true, true);
+                ctx.LineTo(pc2, true, false);
+                ctx.LineTo(pc4, true, false);
+                ctx.LineTo(pc3, true, false);
             }
             // Freezing makes the geometry unmodifiable, which lets WPF render it more cheaply.
             geometry.Freeze();

@@ -118,11 +118,11 @@ public class GraphicPolygon : GraphicROIBase
             throw new ArgumentOutOfRangeException($"hander id is not in the range of -2 to {Points.Count - 1}");
         }
         var point = Points[handlerId] + vector;
-        var localPoints2 = new Point[Points.Count];
-        Points.CopyTo(localPoints2, 0);
-        localPoints2[handlerId] = Coordinate.CoercePointInPhysicalRect(point);
-        var geometry2 = GetActualGeometry(localPoints2);
-        if (!CanMove(geometry2, 20))
+        var movedPoints = new Point[Points.Count];
+        Points.CopyTo(movedPoints, 0);
+        movedPoints[handlerId] = Coordinate.CoercePointInPhysicalRect(point);
+        var movedGeometry = GetActualGeometry(movedPoints);
+        if (!CanMove(movedGeometry, 20))
         {
             return;
         }

@@ -26,21 +26,21 @@ public abstract class GraphicROIBase : GraphicBase
     }
     private static void StrokePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        if(d is not GraphicROIBase rect) return;
+        if(d is not GraphicROIBase graphic) return;
         if (e.NewValue is not Brush brush) return;
         if (brush.IsFrozen)
         {
-            rect.DrawPen = new Pen(brush, 1);
-            rect.DrawStroke = brush;
+            graphic.DrawPen = new Pen(brush, 1);
+            graphic.DrawStroke = brush;
         }
         else
         {
-            rect.DrawStroke = brush.Clone(); 
-            rect.DrawPen = new Pen(rect.DrawStroke, 1);
+            graphic.DrawStroke = brush.Clone(); 
+            graphic.DrawPen = new Pen(graphic.DrawStroke, 1);
         }
-        rect.DrawStroke.Freeze();
-        rect.DrawPen.Freeze();
-        rect.Draw();
+        graphic.DrawStroke.Freeze();
+        graphic.DrawPen.Freeze();
+        graphic.Draw();
     }
 
     
@@ -54,11 +54,11 @@ public abstract class GraphicROIBase : GraphicBase
     }
     private static void FillPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        if (d is not GraphicROIBase rect) return;
+        if (d is not GraphicROIBase graphic) return;
         if (e.NewValue is not Brush newBrush) return;
-        rect.DrawFill = newBrush.IsFrozen ? newBrush : newBrush.Clone();
-        rect.DrawFill.Freeze();
-        rect.Draw();
+        graphic.DrawFill = newBrush.IsFrozen ? newBrush : newBrush.Clone();
+        graphic.DrawFill.Freeze();
+        graphic.Draw();
     }
 
     public static readonly DependencyProperty IsSelectedProperty =

@@ -77,14 +77,14 @@ public abstract class GraphicRectangleBase : GraphicROIBase
         {
             case -1:
                 {
-                    var point = _topLeft + vector;
-                    var point2 = _bottomRight + vector;
-                    var rect = Coordinate.CoerceRectInPhysicalArea(new Rect(point, point2));
+                    var topLeft = _topLeft + vector;
+                    var bottomRight = _bottomRight + vector;
+                    var rect = Coordinate.CoerceRectInPhysicalArea(new Rect(topLeft, bottomRight));
                     var geometry = GetGeometry(rect);
                     if (CanMove(geometry, 20))
                     {
-                        _topLeft = point;
-                        _bottomRight = point2;
+                        _topLeft = topLeft;
+                        _bottomRight = bottomRight;
                         Rect = rect;
                         Draw();
                     }

@@ -145,11 +145,11 @@ public class GraphicRuler : GraphicROIBase, IRelativeGraphic
         //首先将物理点转换为屏幕点,以便准确判断是否命中
         var realPoint = Coordinate.GetScreenPointFromPhysical(pointInPhysical);
 
-        var physicsP1 = Coordinate.GetScreenPointFromPhysical(StartPoint);
-        var physicsP2 = Coordinate.GetScreenPointFromPhysical(EndPoint);
+        var screenP1 = Coordinate.GetScreenPointFromPhysical(StartPoint);
+        var screenP2 = Coordinate.GetScreenPointFromPhysical(EndPoint);
 
-        var h1 = new Rect(physicsP1.X - 4, physicsP1.Y - 4, 8, 8);
-        var h2 = new Rect(physicsP2.X - 4, physicsP2.Y - 4, 8, 8);
+        var h1 = new Rect(screenP1.X - 4, screenP1.Y - 4, 8, 8);
+        var h2 = new Rect(screenP2.X - 4, screenP2.Y - 4, 8, 8);
 
         if (h1.Contains(realPoint))
         {
@@ -160,7 +160,7 @@ public class GraphicRuler : GraphicROIBase, IRelativeGraphic
             return 1;
         }
 
-        var tmpGeomerty = new LineGeometry(physicsP1, physicsP2);
+        var tmpGeomerty = new LineGeometry(screenP1, screenP2);
         if (tmpGeomerty.StrokeContains(new Pen(Brushes.Transparent, handlerThumbSize), realPoint))
         {
             return -1;
