@@ -95,10 +95,9 @@ namespace DrawingTool.Tools
                 if (p2.Equals(pointInPhysical))
                 {
                     //更新界面显示【由外界修改】
-                    Point p3 = p2;
-                    RectangleViewModel.Rect = new Rect(_startPoint, p3);
+                    RectangleViewModel.Rect = new Rect(_startPoint, p2);
 
-                    _endPoint = p3;
+                    _endPoint = p2;
                 }
             }
             base.MouseMove(sender, e);

@@ -9,7 +9,7 @@ public class GraphicSelection : GraphicRectangle
 
     public GraphicSelection(Rect rect, Brush stroke) : base() 
     {
-        ((Freezable)stroke).Freeze();
+        stroke.Freeze();
         Rect = rect;
         Stroke = stroke;
         IsSelectable = false;
