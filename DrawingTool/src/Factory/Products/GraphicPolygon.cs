@@ -176,7 +176,7 @@ public class GraphicPolygon : GraphicROIBase
         var pointInScreen = Coordinate.GetScreenPointFromPhysical(pointInPhysical);
         var handlerRects = GetHandlerPoints()
             .Select(p => Coordinate.GetScreenPointFromPhysical(p))
-            .Select(h => new Rect(h.X - 4, h.Y - 4, 8, 8));
+            .Select(h => new Rect(h.X - 4, h.Y - 4, handlerThumbSize, handlerThumbSize));
         int i = 0;
         foreach (var rect in handlerRects)
         {

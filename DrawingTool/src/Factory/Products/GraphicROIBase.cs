@@ -178,7 +178,7 @@ public abstract class GraphicROIBase : GraphicBase
         foreach (var point in screenHandlerPoints)
         {
             var p = Coordinate.GetScreenPointFromPhysical(point);
-            drawingContext.DrawRectangle(DrawStroke, null, new Rect(p.X - 4, p.Y - 4, 8, 8));
+            drawingContext.DrawRectangle(DrawStroke, null, new Rect(p.X - 4, p.Y - 4, handlerThumbSize, handlerThumbSize));
         }
     }
 

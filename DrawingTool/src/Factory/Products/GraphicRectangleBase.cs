@@ -44,7 +44,7 @@ public abstract class GraphicRectangleBase : GraphicROIBase
     {
         var handlerRects = GetHandlerPoints()
             .Select(h => Coordinate.GetScreenPointFromPhysical(h))
-            .Select(h => Coordinate.GetPhysicalRectFromScreen(new Rect(h.X - 4, h.Y - 4, 8, 8)))
+            .Select(h => Coordinate.GetPhysicalRectFromScreen(new Rect(h.X - 4, h.Y - 4, handlerThumbSize, handlerThumbSize)))
             .ToArray();
         for (int i = 0; i < handlerRects.Length; i++)
         {

@@ -148,8 +148,8 @@ public class GraphicRuler : GraphicROIBase, IRelativeGraphic
         var screenP1 = Coordinate.GetScreenPointFromPhysical(StartPoint);
         var screenP2 = Coordinate.GetScreenPointFromPhysical(EndPoint);
 
-        var h1 = new Rect(screenP1.X - 4, screenP1.Y - 4, 8, 8);
-        var h2 = new Rect(screenP2.X - 4, screenP2.Y - 4, 8, 8);
+        var h1 = new Rect(screenP1.X - 4, screenP1.Y - 4, handlerThumbSize, handlerThumbSize);
+        var h2 = new Rect(screenP2.X - 4, screenP2.Y - 4, handlerThumbSize, handlerThumbSize);
 
         if (h1.Contains(realPoint))
         {
