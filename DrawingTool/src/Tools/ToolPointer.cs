@@ -103,7 +103,7 @@ namespace DrawingTool.Tools
                     canvas.RemoveVisual(_selection);
                     foreach (var roi in canvas.GetAllSelectableROI())
                     {
-                        roi.IsSelected = roi.InteractWith(_selection.Rect);
+                        roi.IsSelected = roi.IntersectsWith(_selection.Rect);
                     }
                     _selection = null;
                 }

@@ -33,14 +33,14 @@ namespace DrawingTool.Factory.Products
             return -2;
         }
 
-        public override bool InteractWith(Rect r)
+        public override bool IntersectsWith(Rect r)
         {
             RectangleGeometry rect = new RectangleGeometry(r);
             EllipseGeometry ellipse = new EllipseGeometry(Rect);
             // The result is true when the ellipse and r overlap by any amount, unlike the
             // Isintersect helpers, which require a minimum overlap size.
-            var interactGeometry = Geometry.Combine(rect, ellipse, GeometryCombineMode.Intersect, null);
-            return !interactGeometry.IsEmpty();
+            var intersection = Geometry.Combine(rect, ellipse, GeometryCombineMode.Intersect, null);
+            return !intersection.IsEmpty();
         }
         
         protected override Geometry GetGeometry(Rect rect)

@@ -194,7 +194,7 @@ public class GraphicPolygon : GraphicROIBase
         return -2;
     }
 
-    public override bool InteractWith(Rect r)
+    public override bool IntersectsWith(Rect r)
     {
         bool any = Points.Any(p => r.Contains(p));
         if (any)

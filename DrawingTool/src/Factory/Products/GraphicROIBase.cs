@@ -301,7 +301,7 @@ public abstract class GraphicROIBase : GraphicBase
         
     }
 
-    public virtual bool InteractWith(Rect r)
+    public virtual bool IntersectsWith(Rect r)
     {
         return false;
     }

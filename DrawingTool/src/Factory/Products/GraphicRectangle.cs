@@ -19,7 +19,7 @@ public class GraphicRectangle : GraphicRectangleBase
         return -2;
     }
 
-    public override bool InteractWith(Rect r)
+    public override bool IntersectsWith(Rect r)
     {
         return r.IntersectsWith(Rect);
     }

@@ -75,7 +75,7 @@ public class GraphicRuler : GraphicROIBase, IRelativeGraphic
         return shape;
     }
 
-    public override bool InteractWith(Rect r)
+    public override bool IntersectsWith(Rect r)
     {
         if (r.Contains(StartPoint) || r.Contains(EndPoint))
             return true;
