@@ -17,12 +17,12 @@ namespace DrawingTool
 {
     public static class DrawingToolHelper
     {
-        public static void SaveImageWithVisual(string fileNameWithoutExtension,  Visual visual, int width, int height, double dipX = 96.0, double dpiY = 96.0)
+        public static void SaveImageWithVisual(string fileNameWithoutExtension,  Visual visual, int width, int height, double dpiX = 96.0, double dpiY = 96.0)
         {
             // The bitmap is width by height pixels at the given DPI. At the default of 96, one
             // device-independent unit maps to one pixel, so a 640 by 480 canvas fills the bitmap
             // exactly.
-            RenderTargetBitmap renderTarget = new RenderTargetBitmap(width, height, dipX,
+            RenderTargetBitmap renderTarget = new RenderTargetBitmap(width, height, dpiX,
                 dpiY, System.Windows.Media.PixelFormats.Default);
             renderTarget.Render(visual);
             CroppedBitmap croppedBitmap =

@@ -45,11 +45,11 @@ public class ToolEllipse : ToolRectangleROIBase
 
     protected override bool Islegal(GraphicViewModelBase viewModelBase, CanvasBase c)
     {
-        EllipseViewModel rectangleDataContext = viewModelBase as EllipseViewModel;
+        EllipseViewModel ellipse = viewModelBase as EllipseViewModel;
         // Start and end points that share an X or a Y, such as a click without dragging, give zero
         // width or height and fail this check.
-        if (rectangleDataContext.Rect.Width == 0 ||
-            rectangleDataContext.Rect.Height == 0)
+        if (ellipse.Rect.Width == 0 ||
+            ellipse.Rect.Height == 0)
             return false;
         return true;
     }
