@@ -95,7 +95,7 @@ namespace FenviZo.Plugin.ViewModel
 
         public ObservableCollection<ImageViewModel> Images { get; } = new() { new ImageViewModel() };
         public ObservableCollection<GraphicViewModelBase> ROIs { get; } = new();
-        public GraphicFactory1 GraphicFactory { get; } = new();
+        public PixelAlignedGraphicFactory GraphicFactory { get; } = new();
 
         PluginLocalizationService localizationService = PluginLocalizationService.GetInstance();
 

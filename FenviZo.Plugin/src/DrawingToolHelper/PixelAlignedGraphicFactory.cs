@@ -4,13 +4,13 @@ using DrawingTool.Factory.Products;
 
 namespace FenviZo.Plugin.DrawingToolHelper
 {
-    public class GraphicFactory1 : GraphicFactory
+    public class PixelAlignedGraphicFactory : GraphicFactory
     {
         public override GraphicBase GetGraphic(GraphicViewModelBase vm)
         {
             if (vm is ImageViewModel)
             {
-                return new GraphicImage1 { DataContext = vm };
+                return new PixelAlignedGraphicImage { DataContext = vm };
             }
             return base.GetGraphic(vm);
         }

@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace FenviZo.Plugin.DrawingToolHelper
 {
     //The Default GraphicImage will cause edge phenomenon, so we draw full image directlly
-    public class GraphicImage1 : GraphicImage
+    public class PixelAlignedGraphicImage : GraphicImage
     {
         protected override void OnDraw(DrawingContext drawingContext)
         {

@@ -2,7 +2,7 @@ using DrawingTool;
 
 namespace FenviZo.Plugin.DrawingToolHelper
 {
-    public class DrawingCanvas1 : DrawingCanvas
+    public class PreviewDrawingCanvas : DrawingCanvas
     {
     }
 }
