@@ -40,9 +40,9 @@ namespace FenviZo.Plugin.EventHandler
             eventAggregator.GetEvent<ConnectDeviceEvent>().Subscribe(OnDisconnectExecute, true);
         }
 
-        private void OnDisconnectExecute(DeviceStatus obj)
+        private void OnDisconnectExecute(DeviceStatus status)
         {
-            if (obj.State == ConnectState.Disconnect)
+            if (status.State == ConnectState.Disconnect)
             {
                 eventAggregator.GetEvent<SaveProfileEvent>().Unsubscribe(OnSaveProfile);
                 eventAggregator.GetEvent<LoadProfileEvent>().Unsubscribe(OnLoadProfile);
@@ -60,10 +60,10 @@ namespace FenviZo.Plugin.EventHandler
                 OverlappingNames = slideViewModel.OverlappingItems.Select(item => item.Name).ToList(),
             };
 
-            int saveProfile = SaveProfile(profile);
-            if(saveProfile == 0)
+            int result = SaveProfile(profile);
+            if(result == 0)
                 eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileSucceeded));
-            else if (saveProfile == 1)
+            else if (result == 1)
                 Application.Current.Dispatcher.Invoke(() => MessageBox.Show(Application.Current.MainWindow, localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileFailed), ThorlabsProduct.ProductDescription));
             else
             {

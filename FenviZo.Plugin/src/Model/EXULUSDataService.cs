@@ -207,12 +207,12 @@ namespace FenviZo.Plugin.Model
 
         public (int, int) GetDefaultID(string deviceInfo)
         {
-            int panelWidth = -1;
-            int panelHeight = -1;
+            int adapterId = -1;
+            int monitorId = -1;
 
-            EXULUS_SECommandProvider.EXULUS_SE_GetDefaultID(deviceInfo, ref panelWidth, ref panelHeight);
+            EXULUS_SECommandProvider.EXULUS_SE_GetDefaultID(deviceInfo, ref adapterId, ref monitorId);
 
-            return (panelWidth, panelHeight);
+            return (adapterId, monitorId);
         }
 
         public string GetDisplayMonitors()
@@ -341,22 +341,22 @@ namespace FenviZo.Plugin.Model
             int physicalDisplayCount = 0;
 
             // 枚举显示设备
-            DISPLAY_DEVICE dd = new DISPLAY_DEVICE();
-            dd.cb = Marshal.SizeOf(dd);
+            DISPLAY_DEVICE device = new DISPLAY_DEVICE();
+            device.cb = Marshal.SizeOf(device);
             uint deviceIndex = 0;
 
-            while (EnumDisplayDevices(null, deviceIndex, ref dd, 0))
+            while (EnumDisplayDevices(null, deviceIndex, ref device, 0))
             {
-                if ((dd.StateFlags & DISPLAY_DEVICE_ACTIVE) != 0)
+                if ((device.StateFlags & DISPLAY_DEVICE_ACTIVE) != 0)
                 {
                     // 查找这个显示设备下的所有显示器
-                    DISPLAY_DEVICE dd2 = new DISPLAY_DEVICE();
-                    dd2.cb = Marshal.SizeOf(dd2);
+                    DISPLAY_DEVICE monitor = new DISPLAY_DEVICE();
+                    monitor.cb = Marshal.SizeOf(monitor);
                     uint monitorIndex = 0;
 
-                    while (EnumDisplayDevices(dd.DeviceName, monitorIndex, ref dd2, 0))
+                    while (EnumDisplayDevices(device.DeviceName, monitorIndex, ref monitor, 0))
                     {
-                        if ((dd2.StateFlags & DISPLAY_DEVICE_ACTIVE) != 0)
+                        if ((monitor.StateFlags & DISPLAY_DEVICE_ACTIVE) != 0)
                         {
                             physicalDisplayCount++;
                         }
@@ -367,14 +367,14 @@ namespace FenviZo.Plugin.Model
                         }
 
                         monitorIndex++;
-                        dd2 = new DISPLAY_DEVICE();
-                        dd2.cb = Marshal.SizeOf(dd2);
+                        monitor = new DISPLAY_DEVICE();
+                        monitor.cb = Marshal.SizeOf(monitor);
                     }
                 }
 
                 deviceIndex++;
-                dd = new DISPLAY_DEVICE();
-                dd.cb = Marshal.SizeOf(dd);
+                device = new DISPLAY_DEVICE();
+                device.cb = Marshal.SizeOf(device);
             }
 
             return false;
@@ -394,16 +394,15 @@ namespace FenviZo.Plugin.Model
                     {
                         Name = i.Name
                     };
-                    if (i is MethodInfo)
+                    if (i is MethodInfo method)
                     {
-                        MethodInfo info1 = (MethodInfo)i;
-                        action.ReturnType = ConvertToBaseType(info1.ReturnType);
+                        action.ReturnType = ConvertToBaseType(method.ReturnType);
                         if (attributes is ExportActionAttribute exprotAttr)
                         {
                             action.Unit = exprotAttr.Unit;
                         }
                         action.Parameters = new List<ActionParameter>();
-                        foreach (ParameterInfo param in info1.GetParameters())
+                        foreach (ParameterInfo param in method.GetParameters())
                         {
                             var paramterAttri = (ParameterAttribute)Attribute.GetCustomAttribute(param, typeof(ParameterAttribute));
                             ActionParameter p = new ActionParameter();

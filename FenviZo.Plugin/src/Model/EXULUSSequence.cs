@@ -201,9 +201,9 @@ namespace FenviZo.Plugin.Model
         /// <summary>
         /// 处理设备连接改变事件
         /// </summary>
-        private void ConnectDeviceExecute(DeviceStatus obj)
+        private void ConnectDeviceExecute(DeviceStatus status)
         {
-            if (obj.State == ConnectState.Disconnect)
+            if (status.State == ConnectState.Disconnect)
             {
                 items.CollectionChanged -= items_CollectionChanged;
                 eventAggregator.GetEvent<ConnectDeviceEvent>().Unsubscribe(ConnectDeviceExecute);
@@ -277,8 +277,7 @@ namespace FenviZo.Plugin.Model
             {
                 if (selectedItem != null)
                 {
-                    int selectedIndex = 0;
-                    selectedIndex = items.IndexOf(selectedItem);
+                    int selectedIndex = items.IndexOf(selectedItem);
 
                     for (int i = selectedIndex + 1; i < items.Count; i++)
                     {

@@ -88,9 +88,9 @@ namespace FenviZo.Plugin.Model
         }
         public static int EXULUS_HDx_GetScreenHorizontalFlip(int hdl, ref bool flip)
         {
-            byte flip1 = 0;
-            var ret = get_screen_horizontal_flip(hdl, ref flip1);
-            flip = flip1 != 0;
+            byte flipByte = 0;
+            var ret = get_screen_horizontal_flip(hdl, ref flipByte);
+            flip = flipByte != 0;
             return ret;
         
         }
@@ -101,9 +101,9 @@ namespace FenviZo.Plugin.Model
 
         public static int EXULUS_HDx_GetScreenVerticalFlip(int hdl, ref bool flip)
         {
-            byte flip1 = 0;
-            var ret = get_screen_vertical_flip(hdl, ref flip1);
-            flip = flip1 != 0;
+            byte flipByte = 0;
+            var ret = get_screen_vertical_flip(hdl, ref flipByte);
+            flip = flipByte != 0;
             return ret;
 
         }
@@ -114,9 +114,9 @@ namespace FenviZo.Plugin.Model
 
         public static int EXULUS_HDx_GetPhaseStrokeMode(int hdl, ref bool isHalfWave)
         {
-            byte isHalfWave1 = 0;
-            var ret = get_phase_stroke_mode(hdl, ref isHalfWave1);
-            isHalfWave = isHalfWave1 != 0;
+            byte isHalfWaveByte = 0;
+            var ret = get_phase_stroke_mode(hdl, ref isHalfWaveByte);
+            isHalfWave = isHalfWaveByte != 0;
             return ret;
 
         }
@@ -127,9 +127,9 @@ namespace FenviZo.Plugin.Model
 
         public static int EXULUS_HDx_GetTestPatternStatus(int hdl, ref bool enabled)
         {
-            byte enabled1 = 0;
-            var ret = get_test_pattern_status(hdl, ref enabled1);
-            enabled = enabled1 != 0;
+            byte enabledByte = 0;
+            var ret = get_test_pattern_status(hdl, ref enabledByte);
+            enabled = enabledByte != 0;
             return ret;
 
         }

@@ -109,15 +109,15 @@ namespace FenviZo.Plugin.Service
             {
                 case Flip.None:
                 case Flip.Both:
-                    int intRotate = Convert.ToInt32(originalRotation);
-                    intRotate = (intRotate == 0) ? 3 : intRotate - 1;
-                    currentRotationStatus = (ImageRotation)intRotate;
+                    int rotation = Convert.ToInt32(originalRotation);
+                    rotation = (rotation == 0) ? 3 : rotation - 1;
+                    currentRotationStatus = (ImageRotation)rotation;
                     break;
                 case Flip.Horizon:
                 case Flip.Vertical:
-                    int intRotate2 = Convert.ToInt32(originalRotation);
-                    intRotate2 = (intRotate2 == 3) ? 0 : intRotate2 + 1;
-                    currentRotationStatus = (ImageRotation)intRotate2;
+                    int mirroredRotation = Convert.ToInt32(originalRotation);
+                    mirroredRotation = (mirroredRotation == 3) ? 0 : mirroredRotation + 1;
+                    currentRotationStatus = (ImageRotation)mirroredRotation;
                     break;
             }
 
@@ -135,15 +135,15 @@ namespace FenviZo.Plugin.Service
             {
                 case Flip.None:
                 case Flip.Both:
-                    int intRotate = Convert.ToInt32(originalRotation);
-                    intRotate = (intRotate == 3) ? 0 : intRotate + 1;
-                    currentRotationStatus = (ImageRotation)intRotate;
+                    int rotation = Convert.ToInt32(originalRotation);
+                    rotation = (rotation == 3) ? 0 : rotation + 1;
+                    currentRotationStatus = (ImageRotation)rotation;
                     break;
                 case Flip.Horizon:
                 case Flip.Vertical:
-                    int intRotate2 = Convert.ToInt32(originalRotation);
-                    intRotate2 = (intRotate2 == 0) ? 3 : intRotate2 - 1;
-                    currentRotationStatus = (ImageRotation)intRotate2;
+                    int mirroredRotation = Convert.ToInt32(originalRotation);
+                    mirroredRotation = (mirroredRotation == 0) ? 3 : mirroredRotation - 1;
+                    currentRotationStatus = (ImageRotation)mirroredRotation;
                     break;
             }
 

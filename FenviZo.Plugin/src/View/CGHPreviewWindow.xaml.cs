@@ -31,9 +31,9 @@ namespace FenviZo.Plugin.View
             Close();
         }
 
-        private void OnDisconnectExecute(DeviceStatus obj)
+        private void OnDisconnectExecute(DeviceStatus status)
         {
-            if (obj.State == ConnectState.Disconnect)
+            if (status.State == ConnectState.Disconnect)
             {
                 Close();
 

@@ -626,23 +626,23 @@ namespace FenviZo.Plugin.ViewModel
 
             IsPhaseStrokeSwitchVisible = description.Contains("HD");
 
-            bool isHDX = !IsPhaseStrokeSwitchVisible;
+            bool isSE = !IsPhaseStrokeSwitchVisible;
 
             var matchedKey = DeviceDefaults.Keys.FirstOrDefault(k => description.Contains(k)) ?? "DEFAULT";
             var d = DeviceDefaults[matchedKey];
 
-            pixelPitch = isHDX ? 6.3e-6 : d.HD_pixel_pitch;
-            designFullWavelength = isHDX ? 633 : d.HD_full_ws_nm;
-            designHalfWavelength = isHDX ? 633 : d.HD_half_ws_nm;
-            designFullWavelengthCount = isHDX ? 1 : d.HD_full_ws_count;
-            designHalfWavelengthCount = isHDX ? 1 : d.HD_half_ws_count;
-            CGHMinWaveLength = isHDX ? 400 : d.HDX_cgh_ws_l;
-            CGHMaxWaveLength = isHDX ? 850 : d.HDX_cgh_ws_h;
+            pixelPitch = isSE ? 6.3e-6 : d.HD_pixel_pitch;
+            designFullWavelength = isSE ? 633 : d.HD_full_ws_nm;
+            designHalfWavelength = isSE ? 633 : d.HD_half_ws_nm;
+            designFullWavelengthCount = isSE ? 1 : d.HD_full_ws_count;
+            designHalfWavelengthCount = isSE ? 1 : d.HD_half_ws_count;
+            CGHMinWaveLength = isSE ? 400 : d.HDX_cgh_ws_l;
+            CGHMaxWaveLength = isSE ? 850 : d.HDX_cgh_ws_h;
 
             MinWavelength = 0.1;
             MaxWavelength = 1e9;
 
-            CGHWaveLength = flWaveLength = dWaveLength = vWaveLength = cpWaveLength = isHDX ? 633 : d.HDX_fl_ws;
+            CGHWaveLength = flWaveLength = dWaveLength = vWaveLength = cpWaveLength = isSE ? 633 : d.HDX_fl_ws;
 
             if (description.Contains("CAL"))
             {
@@ -942,8 +942,8 @@ namespace FenviZo.Plugin.ViewModel
                                         };
                                         var regionFillTarget = new P2DCommandProvider.P2dRegion
                                         {
-                                            w = (int)imageService.ScreenWidth,
-                                            h = (int)imageService.ScreenHeight
+                                            w = imageService.ScreenWidth,
+                                            h = imageService.ScreenHeight
                                         };
                                         pointSource.x = bitmap.XSize / 2 - regionFillSource.w / 2;
                                         pointSource.y = bitmap.YSize / 2 - regionFillSource.h / 2;

@@ -142,9 +142,9 @@ namespace FenviZo.Plugin.ViewModel
             pollingService.PollingExecuteEvent += PollingExecuteEvent;
             pollingService.Start();
         }
-        private void ConnectDeviceExecute(DeviceStatus obj)
+        private void ConnectDeviceExecute(DeviceStatus status)
         {
-            if (obj.State == ConnectState.Disconnect)
+            if (status.State == ConnectState.Disconnect)
             {
                 if (pollingService != null)
                 {

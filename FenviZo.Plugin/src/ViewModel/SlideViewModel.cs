@@ -192,35 +192,33 @@ namespace FenviZo.Plugin.ViewModel
         {
             if (SelectedOverlappingItem != null)
             {
-                int selectedIndx = 0;
+                int selectedIndex = OverlappingItems.IndexOf(SelectedOverlappingItem);
 
-                selectedIndx = OverlappingItems.IndexOf(SelectedOverlappingItem);
-
-                for (int seqI = selectedIndx + 1; seqI < OverlappingItems.Count; seqI++)
+                for (int i = selectedIndex + 1; i < OverlappingItems.Count; i++)
                 {
-                    OverlappingItems[seqI].Index = seqI + 1;
+                    OverlappingItems[i].Index = i + 1;
                 }
 
-                var aPart = new ItemModel()
+                var newItem = new ItemModel()
                 {
-                    Index = selectedIndx + 1,
+                    Index = selectedIndex + 1,
                     Name = NameService.GetAvailableName(imageService.CurrentImageName, NameType.Overlapping),
                     Data = imageService.ConvertToBgra32()
                 };
-                OverlappingItems.Insert(selectedIndx + 1, aPart);
-                SelectedOverlappingItem = aPart;
+                OverlappingItems.Insert(selectedIndex + 1, newItem);
+                SelectedOverlappingItem = newItem;
             }
             else
             {
-                int selectedIndx = OverlappingItems.Count;
-                var aPart = new ItemModel()
+                int count = OverlappingItems.Count;
+                var newItem = new ItemModel()
                 {
-                    Index = selectedIndx,
+                    Index = count,
                     Name = NameService.GetAvailableName(imageService.CurrentImageName, NameType.Overlapping),
                     Data = imageService.ConvertToBgra32()
                 };
-                OverlappingItems.Add(aPart);
-                SelectedOverlappingItem = aPart;
+                OverlappingItems.Add(newItem);
+                SelectedOverlappingItem = newItem;
             }
             
             UpdateAfterItemsChanged();
@@ -237,10 +235,10 @@ namespace FenviZo.Plugin.ViewModel
                 return;
             }
       
-            var selectedIndx = 0;
+            var selectedIndex = 0;
             if (SelectedOverlappingItem != null)
             {
-                selectedIndx = OverlappingItems.IndexOf(SelectedOverlappingItem);
+                selectedIndex = OverlappingItems.IndexOf(SelectedOverlappingItem);
 
                 OverlappingItems.Remove(SelectedOverlappingItem);
 
@@ -250,8 +248,8 @@ namespace FenviZo.Plugin.ViewModel
                 }
                 else
                 {
-                    SelectedOverlappingItem = selectedIndx < OverlappingItems.Count
-                                                        ? OverlappingItems[selectedIndx]
+                    SelectedOverlappingItem = selectedIndex < OverlappingItems.Count
+                                                        ? OverlappingItems[selectedIndex]
                                                         : OverlappingItems.LastOrDefault();
                 }
                     
@@ -307,22 +305,22 @@ namespace FenviZo.Plugin.ViewModel
 
             for (int i = 0; i < result.MultiChannelsData.Length; i++)
             {
-                int temp = 0;
-                for (int ItemI = 0; ItemI < OverlappingItems.Count; ItemI++)
+                int sum = 0;
+                for (int j = 0; j < OverlappingItems.Count; j++)
                 {
-                    temp += OverlappingItems[ItemI].Data.MultiChannelsData[i];
+                    sum += OverlappingItems[j].Data.MultiChannelsData[i];
                 }
-                result.MultiChannelsData[i] = (byte)(temp % 256);
+                result.MultiChannelsData[i] = (byte)(sum % 256);
             }
 
             for (int i = 0; i < result.SingleChannelData.Length; i++)
             {
-                int temp = 0;
-                for (int ItemI = 0; ItemI < OverlappingItems.Count; ItemI++)
+                int sum = 0;
+                for (int j = 0; j < OverlappingItems.Count; j++)
                 {
-                    temp += OverlappingItems[ItemI].Data.SingleChannelData[i];
+                    sum += OverlappingItems[j].Data.SingleChannelData[i];
                 }
-                result.SingleChannelData[i] = (byte)(temp % 256);
+                result.SingleChannelData[i] = (byte)(sum % 256);
             }
 
             OverlappedData = result;
