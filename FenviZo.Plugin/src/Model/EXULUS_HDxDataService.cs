@@ -31,7 +31,7 @@ namespace FenviZo.Plugin.Model
                     if (ret != 0)
                     {
                         TryCloseDevice();
-                        return -2;
+                        return ERROR_NO_POWER;
                     }
                     StartQueueThread();
                     int retEnsure = EnsureD2DDisplayer();

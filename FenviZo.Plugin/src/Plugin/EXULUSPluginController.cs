@@ -37,13 +37,13 @@ namespace FenviZo.Plugin.Plugin
                 PluginLocalziationKey key;
                 switch (result)
                 {
-                    case -2:
+                    case EXULUSDataService.ERROR_NO_POWER:
                         key = PluginLocalziationKey.ConnectFailedNoPower;
                         break;
-                    case -3:
+                    case EXULUSDataService.ERROR_NO_SLM_SCREEN:
                         key = PluginLocalziationKey.ConnectFailedNoHdmi;
                         break;
-                    case -4:
+                    case EXULUSDataService.ERROR_NOT_EXTENDED:
                         key = PluginLocalziationKey.SingleScreenError;
                         break;
                     default:
