@@ -136,7 +136,7 @@ namespace FenviZo.Plugin.ViewModel
         /// </summary>
         private async void OnStartSeqExecute()
         {
-            await AStartSeq();
+            await StartSeqAsync();
         }
 
         public ICommand PauseSeqCommand { get; private set; }
@@ -176,7 +176,7 @@ namespace FenviZo.Plugin.ViewModel
             sequence.ApplyToAll();
         }
 
-        private async Task AStartSeq()
+        private async Task StartSeqAsync()
         {
             await sequence.Start();
         }
